@@ -1,0 +1,7 @@
+namespace EPayments.WebAPI.Contracts
+{
+    public class AuthenticationResponseModel
+    {
+        public string Token { get; set; }
+    }
+}

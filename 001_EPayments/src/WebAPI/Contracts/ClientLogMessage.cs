@@ -1,0 +1,9 @@
+namespace EPayments.WebAPI.Contracts
+{
+    public class ClientLogMessage
+    {
+        public string Message { get; set; }
+
+        public string Level { get; set; }
+    }
+}

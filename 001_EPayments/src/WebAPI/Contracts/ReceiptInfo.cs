@@ -1,0 +1,7 @@
+namespace EPayments.WebAPI.Contracts
+{
+    public class ReceiptInfo
+    {
+        public int MyProperty { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace EPayments.WebAPI.Contracts
+{
+    public class TenantInfo
+    {
+    }
+}

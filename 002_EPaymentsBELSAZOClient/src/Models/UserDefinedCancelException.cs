@@ -1,0 +1,11 @@
+using System;
+
+namespace EPaymentsBELSAZOClient.Models
+{
+    public class UserDefinedCancelException : Exception
+    {
+        public UserDefinedCancelException(string s) : base(s)
+        {
+        }
+    }
+}

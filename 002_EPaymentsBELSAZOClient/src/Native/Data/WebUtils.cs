@@ -1,0 +1,58 @@
+using log4net;
+using System.Net;
+
+namespace EPaymentsBELSAZOClient.Native.Data
+{
+    class WebUtils
+    {
+        public string WebErrorResponseMessage(WebException ex)
+        {
+            string responseText;
+            if (ex.Status == WebExceptionStatus.ProtocolError)
+            {
+                HttpWebResponse response = ex.Response as HttpWebResponse;
+                if (response != null && (int)response.StatusCode < 500)
+                {
+                    try
+                    {
+                        WebResponseError error = null;
+                        using (var reader = new System.IO.StreamReader(ex.Response.GetResponseStream()))
+                        {
+                            string text = reader.ReadToEnd();
+                            error = new WebResponseError { Message = text.Trim('"') };
+                        }
+
+                        if (error != null && error.Message != null)
+                            return error.Message;
+
+                    }
+                    catch
+                    {
+                        // Current ignore as we won't have a good body content
+                    }
+                }
+            }
+
+            responseText = ex.Message;
+            return responseText;
+        }
+
+        public int GetNativeStatusFromWebErrorResponse(WebException ex)
+        {
+            int nativeStatusCode = -6;
+            if (ex.Status == WebExceptionStatus.ProtocolError)
+            {
+                HttpWebResponse response = ex.Response as HttpWebResponse;
+                if (response != null)
+                {
+                    nativeStatusCode = NativeAPIUtils.convertWebStatusCodeToNativeStatusCode((int)response.StatusCode);
+                }
+            }
+            return nativeStatusCode;
+        }
+        private class WebResponseError
+        {
+            public string Message { get; set; }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EPaymentsBELSAZOClient.Views
+{
+    public partial class ConfigurationEditTenantView
+    {
+        public ConfigurationEditTenantView()
+        {
+            // bdrIsDescriptionValid and spDpmsTenantId are assigned here from the markup.
+            InitializeComponent();
+        }
+    }
+}

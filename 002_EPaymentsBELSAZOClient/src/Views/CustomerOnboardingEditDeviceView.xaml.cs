@@ -1,0 +1,11 @@
+namespace EPaymentsBELSAZOClient.Views
+{
+    public partial class CustomerOnboardingEditDeviceView
+    {
+        public CustomerOnboardingEditDeviceView()
+        {
+            // Builds seven rows, and icLocations fills the last one, which stretches.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EPaymentsBELSAZOClient.Views
+{
+    public partial class CustomerOnboardingRefreshDevicesView
+    {
+        public CustomerOnboardingRefreshDevicesView()
+        {
+            // Browser and lblrefreshDevices are null until this call builds the markup.
+            InitializeComponent();
+        }
+    }
+}

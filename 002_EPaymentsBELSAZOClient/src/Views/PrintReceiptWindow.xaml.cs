@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using EPaymentsBELSAZOClient.ViewModels;
+using EPaymentsBELSAZOClient.Services;
+
+namespace EPaymentsBELSAZOClient.Views
+{
+    public partial class PrintReceiptWindow : Window
+    {
+        public PrintReceiptWindow()
+        {
+            // Loads the window's XAML; this constructor sets no DataContext or owner.
+            InitializeComponent();
+        }
+
+    }
+ }
