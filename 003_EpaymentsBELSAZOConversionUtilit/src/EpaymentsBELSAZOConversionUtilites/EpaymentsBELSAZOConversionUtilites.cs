@@ -1,7 +1,6 @@
 using EpaymentsConversionClient;
 using EpaymentsConversionClient.ConversionDataStructs;
 using EpaymentsConversionClient.DataModels.ConversionServiceDataModels;
-using EpaymentsConversionClient.Model;
 using EpaymentsBELSAZOConversionUtilites.Models;
 using System;
 using System.Collections.Generic;

@@ -198,4 +198,11 @@ namespace EPayments.WebAPI.Contracts
 
         public string DpmsTransactionId { get; set; }
     }
+
+    /// <summary>
+    /// Location-specific data of a text-to-pay request.
+    /// </summary>
+    public class LocationDetail
+    {
+    }
 }

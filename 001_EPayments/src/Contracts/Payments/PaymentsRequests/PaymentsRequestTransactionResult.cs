@@ -151,4 +151,11 @@ namespace EPayments.Contracts.Payments.PaymentsRequests
 
         public DateTime CallbackTimeStamp { get; set; }
     }
+
+    /// <summary>
+    /// The merchant that took the text-to-pay transaction.
+    /// </summary>
+    public class MerchantInformationResult
+    {
+    }
 }
