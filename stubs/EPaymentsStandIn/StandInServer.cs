@@ -3,6 +3,7 @@
 // storage it hands out (ConversionRoutes.cs), and the payments web API (PaymentsRoutes.cs). State is
 // kept in memory and every answer is made from what it was sent.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -22,6 +23,12 @@ namespace EPaymentsStandIn
         private readonly string password;
         private readonly object sync = new object();
         private string issuedToken;
+
+        /// <summary>
+        /// The merchants that the payments web API holds (MerchantResult JSON as it was sent); the
+        /// conversion service answers its merchant info from them.
+        /// </summary>
+        private readonly List<JObject> merchants = new List<JObject>();
 
         public StandInServer(string prefix, string username, string password)
         {
