@@ -1051,7 +1051,7 @@ namespace EPaymentsBELSAZOClient
 
                 // The charge runs without a window. PerformCharge blocks, and its errors arrive
                 // through the PaymentPlanError event, which only logs them.
-                var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.SaleTokenCC);
+                var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.PaymentPlanCC);
 
                 paymentPlan.PaymentPlanError += PaymentPlanCC_PaymentPlanError;
                 paymentPlan.PerformCharge();
@@ -1124,7 +1124,7 @@ namespace EPaymentsBELSAZOClient
                     CardholderAddress = DefaultCardholderStreetAddress,
                     CardholderPostalCode = DefaultCardholderPostalCode
                 };
-                var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.SaleTokenACH);
+                var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.PaymentPlanACH);
                 paymentPlan.PaymentPlanError += PaymentPlanCC_PaymentPlanError;
                 paymentPlan.PerformCharge();
 
@@ -1297,8 +1297,9 @@ namespace EPaymentsBELSAZOClient
 
 
         /// <summary>
-        /// defaultCardDeviceId is passed by ref but is only read here. configTab selects the tab
-        /// the dialog opens on. A dialog that closes normally returns Success.
+        /// defaultCardDeviceId is passed by ref and gets the default card device that Save stored.
+        /// configTab selects the tab the dialog opens on. A dialog that closes normally returns
+        /// Success.
         /// </summary>
         public int Configure(long configTab, [MarshalAs(UnmanagedType.LPStr)]string dpmsTenantId, long dpmsMerchantId, [MarshalAs(UnmanagedType.LPStr)]string machineName, ref long defaultCardDeviceId)
         {
@@ -1325,6 +1326,7 @@ namespace EPaymentsBELSAZOClient
                 vm.ConfigurationFinishedEvent += (sender, e) => config.Close();
                 config.DataContext = vm;
                 config.ShowDialog();
+                defaultCardDeviceId = configData.DefaultCardDeviceId;
             }
             catch (UserDefinedCancelException ) // Exception from window behavior CloseOnEscape
             {

@@ -1,6 +1,5 @@
 using EPayments.Contracts.Payments;
 using EPayments.WebAPI.Contracts;
-using EPaymentsBELSAZOClient.HttpRequest;
 using EPaymentsBELSAZOClient.Security;
 using log4net;
 using Newtonsoft.Json;

@@ -95,8 +95,8 @@ namespace EPaymentsBELSAZOClient.Models
                     decimal convertedValue = Convert.ToDecimal(result.Amount) * 100;
                     _paymentPlanData.ActualAmountCharged = decimal.ToInt32(convertedValue);
 
-                    if (_transactionType.Equals(TransactionType.EmvPaymentPlan) ||
-                       _transactionType.Equals(TransactionType.PaymentPlan) && configurationResult.TotalIncludesSurcharge && configurationResult.SurchargeEnabled)
+                    if (_transactionType.Equals(TransactionType.PaymentPlanCC) ||
+                       _transactionType.Equals(TransactionType.PaymentPlanACH) && configurationResult.TotalIncludesSurcharge && configurationResult.SurchargeEnabled)
                     {
                         decimal surchargeAmountValue = Convert.ToDecimal(result.SurchargeAmount) * 100;
                         _paymentPlanData.ActualAmountCharged += decimal.ToInt32(surchargeAmountValue);
@@ -175,7 +175,7 @@ namespace EPaymentsBELSAZOClient.Models
             {
                 var request = new PostTransactionRequest
                 {
-                    TransactionType = TransactionType.Payment,
+                    TransactionType = TransactionType.UndoCC,
                     TransactionRequestDetail = details
                 };
 

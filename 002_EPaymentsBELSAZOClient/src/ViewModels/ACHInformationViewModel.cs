@@ -162,7 +162,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             AccountTypes = new ObservableCollection<AccountType>() { AccountType.Checking, AccountType.Savings };
             SelectedAccountType = AccountType.Checking;
 
-            DisplayCandianInformation = (region == Region.Canada);
+            DisplayCandianInformation = (region == Region.CA);
             RoutingNumberLabel = (region == Region.US) ? "Routing Number:" : "Transit Number:";
             // Any region other than US is treated like Canada here: a 5 digit transit number
             // instead of a 9 digit routing number.
@@ -400,7 +400,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 LastName = achViewModel.LastName,
                 AccountNumber = achViewModel.AccountNumber,
                 RoutingNumber = achViewModel.RoutingNumber,
-                FinancialInstitution = (region == Region.Canada ? achViewModel.FinancialInstitution : null)
+                FinancialInstitution = (region == Region.CA ? achViewModel.FinancialInstitution : null)
             };
 
         }

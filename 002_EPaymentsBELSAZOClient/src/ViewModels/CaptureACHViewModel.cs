@@ -28,7 +28,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public CaptureACHViewModel(CaptureACH model)
         {
-            this.TransactionType = TransactionType.CaptureACH;
+            this.TransactionType = TransactionType.CaptureACHManually;
             // DeviceList is shared with other threads, so WPF bindings take this lock before
             // reading it. Every instance shares the one static lock object.
             System.Windows.Data.BindingOperations.EnableCollectionSynchronization(DeviceList, _lock);
@@ -390,7 +390,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var response = WebClient.PostTransaction<PostTransactionResult>(arg.Request, 0);
                 // A response without a transaction ID counts as a failure even when the call
                 // succeeded.
-                if (!response.CsdTransactionId.HasValue)
+                if (!response.LanterixTransactionId.HasValue)
                 {
                     throw new Exception("EPayments WebAPI did not return a valid transaction ID");
                 }
@@ -475,7 +475,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     AuthCode = transactionResult.AuthCode,
                     CardHolder = transactionResult.CardHolder,
                     CardNumber = transactionResult.CardNumber,
-                    CsdTransactionId = transactionResult.CsdTransactionId.ToString(),
+                    LanterixTransactionId = transactionResult.LanterixTransactionId.ToString(),
                     ExpirationDate = transactionResult.ExpirationDate,
                     OrderId = transactionResult.OrderId,
                     Response = transactionResult.ResponseStatus,

@@ -95,7 +95,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 {
                     //No devices are connected, and the user didn't have the
                     //chance to pick "Enter Card Information Manually".
-                    OnRadioButtonSelect("SaleManualCC");
+                    OnRadioButtonSelect(TransactionType.CaptureCCManually.ToString());
                 }
             }
             catch (System.Net.WebException ex)
@@ -355,7 +355,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 this.Capturing = "Swiped / Inserted / Tapped Card";
             }
-            else if (this.TransactionType == TransactionType.CaptureManualCC)
+            else if (this.TransactionType == TransactionType.CaptureCCManually)
             {
                 this.Capturing = "Entered Card Manually ";
             }
@@ -385,9 +385,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 RaisePropertyChanged("UseSwipedCardChecked");
                 RaisePropertyChanged("UseManualEntryChecked");
             }
-            else if (val.Equals(TransactionType.CaptureManualCC.ToString(), StringComparison.OrdinalIgnoreCase))
+            else if (val.Equals(TransactionType.CaptureCCManually.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                TransactionType = TransactionType.CaptureManualCC;
+                TransactionType = TransactionType.CaptureCCManually;
                 RaisePropertyChanged("UseSwipedCardChecked");
                 RaisePropertyChanged("UseManualEntryChecked");
             }
@@ -400,7 +400,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public bool UseManualEntryChecked
         {
-            get { return TransactionType == TransactionType.CaptureManualCC; }
+            get { return TransactionType == TransactionType.CaptureCCManually; }
         }
 
         private bool OnRadioButtonCanSelect(object param)
@@ -421,7 +421,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     AuthCode = transactionResult.AuthCode,
                     CardHolder = transactionResult.CardHolder,
                     CardNumber = transactionResult.CardNumber,
-                    CsdTransactionId = transactionResult.CsdTransactionId.ToString(),
+                    LanterixTransactionId = transactionResult.LanterixTransactionId.ToString(),
                     ExpirationDate = transactionResult.ExpirationDate,
                     OrderId = transactionResult.OrderId,
                     Response = transactionResult.ResponseStatus,
@@ -460,7 +460,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             // Only manual entry gets a token from the entry form. Reader captures always receive
             // the Error() placeholder, and the token for them comes from the device.
-            if (TransactionType == TransactionType.CaptureManualCC)
+            if (TransactionType == TransactionType.CaptureCCManually)
             {
                 try
                 {
@@ -587,7 +587,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // The card-present timeout allows time for the customer to use the reader.
                 var response = WebClient.PostTransaction<PostTransactionResult>(arg.Request, CardPresentRequestTimeout);
-                if (!response.CsdTransactionId.HasValue)
+                if (!response.LanterixTransactionId.HasValue)
                 {
                     throw new Exception("EPayments WebAPI did not return a valid transaction ID");
                 }

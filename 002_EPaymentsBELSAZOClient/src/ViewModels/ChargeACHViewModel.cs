@@ -117,7 +117,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             set
             {
                 charging = value;
-                RaisePropertyChanged("charging");
+                RaisePropertyChanged("Charging");
             }
         }
         private string errorMessage;
@@ -225,7 +225,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public ChargeACHViewModel(Charge model)
         {
-            TransactionType = TransactionType.WriteCheck;
+            TransactionType = TransactionType.SaleManualACH;
 
             // Sets a lock around all EPV Device Collection related operations.
             BindingOperations.EnableCollectionSynchronization(DeviceList, _lock);
@@ -298,11 +298,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public ICommand RadioButtonCommand { get; set; }
         private void OnRadioButtonSelect(object param)
         {
-            // Only the WriteCheck option changes the transaction type. Any other value is ignored,
+            // Only the SaleManualACH option changes the transaction type. Any other value is ignored,
             // and a null parameter throws.
-            if ((param as string).Equals(TransactionType.WriteCheck.ToString(), StringComparison.OrdinalIgnoreCase))
+            if ((param as string).Equals(TransactionType.SaleManualACH.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                TransactionType = TransactionType.WriteCheck;
+                TransactionType = TransactionType.SaleManualACH;
             }
         }
         private bool OnRadioButtonCanSelect(object param)
@@ -344,7 +344,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     AuthCode = transactionResult.AuthCode,
                     CardHolder = transactionResult.CardHolder,
                     CardNumber = transactionResult.CardNumber,
-                    CsdTransactionId = transactionResult.CsdTransactionId.ToString(),
+                    LanterixTransactionId = transactionResult.LanterixTransactionId.ToString(),
                     ExpirationDate = transactionResult.ExpirationDate,
                     OrderId = transactionResult.OrderId,
                     Response = transactionResult.ResponseStatus,
@@ -460,7 +460,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                    (arg.Request, 0);
                 // A result without a transaction id is treated as a failure before any completion
                 // handling runs.
-                if (result.CsdTransactionId == null) { throw new Exception("EPayments WebAPI did not return a valid transaction ID"); }
+                if (result.LanterixTransactionId == null) { throw new Exception("EPayments WebAPI did not return a valid transaction ID"); }
 
                 OnChargeCompleted(result);
             }

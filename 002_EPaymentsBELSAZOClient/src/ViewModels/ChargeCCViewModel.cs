@@ -126,9 +126,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				DisplayProgressMessage = "Processing payment...";
 				this.State = ProcessingState.ChoosingOptions;
 
-				// With no device list, "SaleManualCC" matches none of the branches in
-				// OnRadioButtonSelect, so TransactionType stays SaleManualCC as set in the
-				// constructor.
+				// With no device list, manual card entry is the only choice.
 				if (!ShowDeviceList)
 					OnRadioButtonSelect("SaleManualCC");
 			}
@@ -420,7 +418,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 			if (result.IsSuccessful)
 			{
-				if (result.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.AcceptedForPrinting.ToString()))
+				if (result.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.IN_QUEUE.ToString()))
 				{
 					PrintingCompleteMessage = result.ResponseText;
 				}
@@ -482,12 +480,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		public bool SwipedCardChecked
 		{
-			get { return !(TransactionType == EPayments.WebAPI.Contracts.TransactionType.UseLastCard); }
+			get { return !(TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC); }
 		}
 
 		public bool UseLastCardChecked
 		{
-			get { return (TransactionType == EPayments.WebAPI.Contracts.TransactionType.UseLastCard); }
+			get { return (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC); }
 		}
 
 		public bool ExcludeFromUseLastCard
@@ -954,18 +952,18 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		void OnCharge(object param)
 		{
-			// A UK phone payment is always sent as ManualEntry, and it runs on the selected
+			// A UK phone payment is always sent as SaleManualCC, and it runs on the selected
 			// device.
 			if (this.IsPhonePayment && this.IsUK)
 			{
-				this.TransactionType = EPayments.WebAPI.Contracts.TransactionType.ManualEntry;
+				this.TransactionType = EPayments.WebAPI.Contracts.TransactionType.SaleManualCC;
 			}
 
-			if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.ManualEntry)
+			if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleManualCC)
 			{
 				this.Charging = "Manual card entry";
 			}
-			else if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.UseLastCard)
+			else if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC)
 			{
 				this.Charging = "Use last credit card";
 			}
@@ -991,17 +989,17 @@ namespace EPaymentsBELSAZOClient.ViewModels
 		void OnRadioButtonSelect(object param)
 		{
 			string transactionType = param as string;
-			if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.SaleInsertCC.ToString(), StringComparison.OrdinalIgnoreCase))
+			if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.SaleCC.ToString(), StringComparison.OrdinalIgnoreCase))
 			{
-				TransactionType = EPayments.WebAPI.Contracts.TransactionType.SaleInsertCC;
+				TransactionType = EPayments.WebAPI.Contracts.TransactionType.SaleCC;
 			}
-			else if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.UseLastCard.ToString(), StringComparison.OrdinalIgnoreCase))
+			else if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC.ToString(), StringComparison.OrdinalIgnoreCase))
 			{
-				TransactionType = EPayments.WebAPI.Contracts.TransactionType.UseLastCard;
+				TransactionType = EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC;
 			}
-			else if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.ManualEntry.ToString(), StringComparison.OrdinalIgnoreCase))
+			else if (transactionType.Equals(EPayments.WebAPI.Contracts.TransactionType.SaleManualCC.ToString(), StringComparison.OrdinalIgnoreCase))
 			{
-				TransactionType = EPayments.WebAPI.Contracts.TransactionType.ManualEntry;
+				TransactionType = EPayments.WebAPI.Contracts.TransactionType.SaleManualCC;
 			}
 		}
 
@@ -1023,7 +1021,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					AuthCode = transactionResult.AuthCode,
 					CardHolder = transactionResult.CardHolder,
 					CardNumber = transactionResult.CardNumber,
-					CsdTransactionId = transactionResult.CsdTransactionId.ToString(),
+					LanterixTransactionId = transactionResult.LanterixTransactionId.ToString(),
 					ExpirationDate = transactionResult.ExpirationDate,
 					OrderId = transactionResult.OrderId,
 					Response = transactionResult.ResponseStatus,
@@ -1081,7 +1079,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 		{
 			ExternalCardTokenInfo result;
 
-			if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.ManualEntry)
+			if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleManualCC)
 			{
 				// UK manual entry needs no token. The card is taken on the device, so Error() here
 				// only means "no external token".
@@ -1123,7 +1121,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					}
 				}
 			}
-			else if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.UseLastCard)
+			else if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC)
 			{
 				// Uses the stored card from the last-card query. This option is offered only
 				// outside the UK.
@@ -1144,7 +1142,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 			var ExternalTokenInfo = this.GetExternalTokenInfo(dispatcher, this.ChargeModel.CardholderAddress, this.ChargeModel.CardholderPostalCode, this.ChargeModel.CardholderName);
 			// GetExternalTokenInfo calls HandleChargeError, which sets State to Error, when manual
-			// entry fails or is cancelled. In that case nothing is posted. For SaleInsertCC and UK
+			// entry fails or is cancelled. In that case nothing is posted. For SaleCC and UK
 			// manual entry it returns ExternalCardTokenInfo.Error() without setting Error, so the
 			// charge continues on the device.
 			if (State == ProcessingState.Error)
@@ -1162,7 +1160,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				// Everything else is sent to the card-not-present device. With no device selected,
 				// the default device is used.
 				int deviceId = FixedDeviceIds.CardNotPresentDevice;
-				if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleInsertCC || (TransactionType == EPayments.WebAPI.Contracts.TransactionType.ManualEntry && IsUK))
+				if (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleCC || (TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleManualCC && IsUK))
 				{
 					deviceId = (SelectedDevice?.DeviceId) ?? FixedDeviceIds.DefaultDevice;
 				}
@@ -1237,9 +1235,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 
 
-				// A result without a CsdTransactionId is treated as a failure and goes through
+				// A result without a LanterixTransactionId is treated as a failure and goes through
 				// HandleChargeError instead of completing.
-				if (!results.CsdTransactionId.HasValue) throw new Exception("EPayments WebAPI did not return a valid transaction ID");
+				if (!results.LanterixTransactionId.HasValue) throw new Exception("EPayments WebAPI did not return a valid transaction ID");
 
 				OnChargeCompleted(results);
 			}
@@ -1432,7 +1430,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					Request = new PostTransactionRequest()
 					{
 						DeviceId = (SelectedDevice?.DeviceId) ?? FixedDeviceIds.DefaultDevice,
-						TransactionType = EPayments.WebAPI.Contracts.TransactionType.Undo,
+						TransactionType = EPayments.WebAPI.Contracts.TransactionType.UndoCC,
 						TransactionRequestDetail = new TransactionRequestDetail()
 						{
 							DpmsTransactionId = Guid.NewGuid().ToString(), // CSD requires a transaction ID, little to no chance collisionw within NPM niche
@@ -1473,7 +1471,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				PostTransactionResult results;
 				results = WebClient.PostUndoTransaction<PostTransactionResult>(argument.Request, CardPresentRequestTimeout);
 
-				if (!results.CsdTransactionId.HasValue)
+				if (!results.LanterixTransactionId.HasValue)
 				{
 					HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. ");
 				}

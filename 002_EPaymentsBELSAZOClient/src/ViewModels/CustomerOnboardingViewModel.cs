@@ -83,7 +83,6 @@ namespace EPaymentsBELSAZOClient.ViewModels
             // the rows the user edited there.
             LocationViewModels = customerOnboardingSettingsViewModel.LocationViewModels;
             MerchantViewModels = customerOnboardingSettingsViewModel.MerchantViewModels;
-            DeviceViewModels = customerOnboardingSettingsViewModel.DeviceViewModels;
             
             SelectedTab = 0;
         }
@@ -249,7 +248,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 this.RaisePropertyChanged("Instructions");
             }
         }        
-        private ObservableCollection<CustomerOnboardingDeviceViewModel> DeviceViewModels { get; set; }
+        // Read from the settings tab each time, since a device refresh replaces its collection.
+        private ObservableCollection<CustomerOnboardingDeviceViewModel> DeviceViewModels => CustomerOnboardingViewModels.OfType<CustomerOnboardingSettingsViewModel>().First().DeviceViewModels;
         private ObservableCollection<CustomerOnboardingMerchantViewModel> MerchantViewModels { get; set; }
         private ObservableCollection<CustomerOnboardingLocationViewModel> LocationViewModels { get; set; }
         public bool ProgressVisible

@@ -3,7 +3,6 @@ using System.Web.Http;
 using EPayments.WebAPI.Contracts;
 using log4net;
 using System.Windows.Threading;
-using EPaymentsBELSAZOClient.Properties;
 using System.ComponentModel;
 using System.Reflection;
 using System.Configuration;

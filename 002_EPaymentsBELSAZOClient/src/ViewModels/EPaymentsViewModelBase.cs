@@ -59,6 +59,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             Canceling,
             Printing,
             PrintingComplete,
+            WaitingForSweetSwipe,
             DuplicateVariable = -2
         }
 

@@ -200,7 +200,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             if (IsPrintReceiptOnDeviceSuccessful)
             {
                 // Set the success message to a message coming back if there is one                                                       
-                if (TransactionResult.Response.Equals(PrintJobStatusModel.PrintJobStatus.COMPLETED.ToString()))
+                if (TransactionResult.Response.Equals(PrintJobStatusModel.PrintJobStatus.DONE.ToString()))
                 {
                     ResultMessage = TransactionResult.ResponseText;
                     TransactionStatus = 0;

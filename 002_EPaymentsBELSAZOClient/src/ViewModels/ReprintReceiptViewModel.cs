@@ -13,11 +13,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
     using EPaymentsBELSAZOClient.Native.Data;
     using EPaymentsBELSAZOClient.Models;
 
-    using EPayments.Client.Models.Providers;
     using EPayments.Contracts.Payments;
     using EPayments.WebAPI.Contracts;
 
-    using static EPaymentsBELSAZOClient.ViewModels.PaymentsWebClient;
+    using static EPaymentsBELSAZOClient.PaymentsWebClient;
     using System.Collections.ObjectModel;
     using System.Windows.Data;
 
@@ -189,7 +188,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             var councilusaRegionResult = await this.WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(this.ReprintReceiptTransactionInfo.DpmsMerchantId, this.ReprintReceiptTransactionInfo.DpmsTenantId);
             // The amount is formatted only for this region; for any other region
             // ReprintReceiptAmount stays null.
-            if (Region.CouncilUsa == (Region)councilusaRegionResult.RegionId)
+            if (Region.GB == (Region)councilusaRegionResult.RegionId)
             {
                 CultureInfo cultureInfo = new CultureInfo(@"en-GB");
                 // Formatted as currency in en-GB, e.g. 12.5 shows as £12.50; a null amount gives a
@@ -577,7 +576,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // A cancel on the device still counts as a successful reprint here, but the
                 // device's own text is shown to the user.
-                if (TransactionResult.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.DeviceCancelled.ToString()))
+                if (TransactionResult.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.NO_RECEIPT.ToString()))
                 {
                     ResultMessage = TransactionResult.ResponseText;
                     TransactionStatus = (int)TransactionManager.TransactionStatus.ReceiptSuccess;

@@ -365,7 +365,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // The formatted values are raised again only for this region; other regions get
                 // the new culture only when a binding reads again.
-                if (TransactionRegion == Region.CouncilUsa)
+                if (TransactionRegion == Region.GB)
                 {
                     IsExpirationToBeRendered = false;
 

@@ -241,7 +241,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             set
             {
                 displayMessage = value;
-                RaisePropertyChanged("DisplayProgressMessage");
+                RaisePropertyChanged("DisplayMessage");
             }
         }
 

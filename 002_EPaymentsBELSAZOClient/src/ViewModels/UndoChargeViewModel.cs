@@ -227,7 +227,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var undoChargeRequest = new PostTransactionRequest()
                 {
                     DeviceId = this.DeviceId,
-                    TransactionType = TransactionType.Undocharge,
+                    TransactionType = TransactionType.UndoCC,
                     TransactionRequestDetail =
                             new TransactionRequestDetail
                             {
@@ -281,7 +281,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // A result without a CSD id is treated as failed, because the completion step
                 // converts that id to a string.
-                if (postTransactionResult.CsdTransactionId == null)
+                if (postTransactionResult.LanterixTransactionId == null)
                 {
                     throw new Exception("EPayments WebAPI did not return a valid transaction ID");
                 }
@@ -315,7 +315,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     AuthCode = postTransactionResult.AuthCode,
                     CardHolder = postTransactionResult.CardHolder,
                     CardNumber = postTransactionResult.CardNumber,
-                    CsdTransactionId = postTransactionResult.CsdTransactionId.ToString(),
+                    LanterixTransactionId = postTransactionResult.LanterixTransactionId.ToString(),
                     ExpirationDate = postTransactionResult.ExpirationDate,
                     Response = postTransactionResult.ResponseStatus,
                     ResponseCode = postTransactionResult.ResponseCode.ToString(),
@@ -510,7 +510,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // The device can answer successfully but report DeviceFailedRequest; in that case
                 // its own message is shown in place of the success text.
-                if (result.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.DeviceFailedRequest.ToString()))
+                if (result.Response.Equals(EPayments.Contracts.Payments.PrintJobStatusModel.PrintJobStatus.ERROR.ToString()))
                 {
                     PrintingCompleteMessage = result.ResponseText;
                 }
@@ -793,7 +793,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             get
             {
-                return RegionCountry == Region.United_Kingdom.ToString();
+                return RegionCountry == Region.GB.ToString();
             }
         }
         #endregion

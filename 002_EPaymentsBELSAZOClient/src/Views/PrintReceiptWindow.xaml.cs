@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using EPaymentsBELSAZOClient.ViewModels;
-using EPaymentsBELSAZOClient.Services;
 
 namespace EPaymentsBELSAZOClient.Views
 {

@@ -45,7 +45,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                 {
                     if (!File.Exists(LogFilePath))
                     {
-                        File.CreateText(LogFilePath);
+                        File.CreateText(LogFilePath).Dispose();
                     }
                     using (var stream = File.AppendText(LogFilePath))
                     {

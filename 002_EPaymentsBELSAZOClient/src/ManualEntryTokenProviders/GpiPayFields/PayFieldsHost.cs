@@ -53,7 +53,7 @@ namespace EPaymentsBELSAZOClient.ManualEntryTokenProviders.GpiPayFields
             registryKey.Close();
 
             var architecture = Environment.Is64BitProcess ? "64" : "86";
-            CoreWebView2Environment.LoaderDllFolderPath = Path.Combine(rootDirectory, "runtimes\\win-x" + architecture + "\\native");
+            CoreWebView2Environment.SetLoaderDllFolderPath(Path.Combine(rootDirectory, "runtimes\\win-x" + architecture + "\\native"));
 
             var environment = await CoreWebView2Environment.CreateAsync(null, tempUserDataFolder);
             await webView.EnsureCoreWebView2Async(environment);

@@ -5,6 +5,19 @@ namespace EPaymentsBELSAZOClient.Native.Data
 {
     class WebUtils
     {
+        /// <summary>
+        /// The transaction statuses that the charge dialog gives the host.
+        /// </summary>
+        public static class NativeExitStatus
+        {
+            public const int Success = 0;
+            /// <summary>
+            /// No transaction was made, e.g. the transaction id is already used.
+            /// </summary>
+            public const int NoTransaction = -2;
+            public const int Cancellation = -99;
+        }
+
         public string WebErrorResponseMessage(WebException ex)
         {
             string responseText;
