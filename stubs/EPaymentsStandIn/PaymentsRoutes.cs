@@ -116,7 +116,7 @@ namespace EPaymentsStandIn
 
             // Configuration
             if (get && (v = Match(s, "configuration/tenant/*")) != null) return Found(Find(configurations, "DpmsTenantId", v[0]));
-            if (get && Match(s, "configuration/payFields") != null) return Reply.Json(new { Environment = "standin", ApiKey = (string)null });
+            if (get && Match(s, "configuration/payFields") != null) return Reply.Json(new { Environment = "standin", ApiKey = "standin" });
             if ((post || put) && Match(s, "configuration") != null)
             {
                 var stored = Find(configurations, "DpmsTenantId", (string)sent["DpmsTenantId"]);
@@ -229,18 +229,20 @@ namespace EPaymentsStandIn
             var detail = sent["TransactionRequestDetail"] as JObject ?? new JObject();
             var id = (string)detail["DpmsTransactionId"];
             var tenant = (string)detail["DpmsTenantId"];
-            if (string.IsNullOrEmpty(id))
+            var typeSent = sent["TransactionType"];
+            var type = typeSent?.Type == JTokenType.Integer && (int)typeSent >= 0 && (int)typeSent < TransactionTypeNames.Length
+                ? TransactionTypeNames[(int)typeSent] : (string)typeSent;
+            // A capture only saves a token: the client sends it without a transaction id.
+            var capture = (type ?? "").StartsWith("Capture");
+            if (string.IsNullOrEmpty(id) && !capture)
             {
                 return new Reply(400, "DpmsTransactionId is missing.");
             }
-            if (FindTransaction(id, tenant) != null)
+            if (!capture && FindTransaction(id, tenant) != null)
             {
                 return new Reply(409, "DpmsTransactionId " + id + " is used already.");
             }
             var amount = (decimal?)detail["TransactionAmount"] ?? 0m;
-            var typeSent = sent["TransactionType"];
-            var type = typeSent?.Type == JTokenType.Integer && (int)typeSent >= 0 && (int)typeSent < TransactionTypeNames.Length
-                ? TransactionTypeNames[(int)typeSent] : (string)typeSent;
             var deviceId = (int?)sent["DeviceId"] ?? 0;
             // An undo type posted with its original is an undo on this route too.
             undo |= (type ?? "").StartsWith("Undo") && !string.IsNullOrEmpty((string)detail["OriginalDpmsTransactionId"]);
