@@ -102,7 +102,14 @@ namespace EPaymentsStandIn
                 if (get) return Found(FindMerchant(v[0], v[1]));
                 sent["DpmsMerchantId"] = int.Parse(v[0]);
                 sent["DpmsTenantId"] = v[1];
-                return Reply.Json(Save(merchants, FindMerchant(v[0], v[1]), sent, "MerchantId"));
+                // A PUT that names a stored MerchantId links that record: only its DPMS merchant, tenant,
+                // name and external id are set, so it keeps its location and region.
+                var named = Find(merchants, "MerchantId", (string)sent["MerchantId"]);
+                if (named != null)
+                {
+                    sent = new JObject(sent.Properties().Where(p => new[] { "DpmsMerchantId", "DpmsTenantId", "DpmsMerchantName", "ExternalMerchantId" }.Contains(p.Name)));
+                }
+                return Reply.Json(Save(merchants, named ?? FindMerchant(v[0], v[1]), sent, "MerchantId"));
             }
             if (get && Match(s, "merchants/customeronboarding") != null)
             {

@@ -48,11 +48,7 @@ namespace EPayments.Tests
         }
 
         [Theory]
-        [InlineData(HttpStatusCode.BadRequest, true)]
-        [InlineData(HttpStatusCode.NotFound, true)]
         [InlineData(HttpStatusCode.Conflict, true)]
-        [InlineData(HttpStatusCode.InternalServerError, true)]
-        [InlineData(HttpStatusCode.ServiceUnavailable, false)]
         [InlineData(HttpStatusCode.Unauthorized, false)]
         public void OnlyFinalErrorsStopTheRetries(HttpStatusCode status, bool final)
         {

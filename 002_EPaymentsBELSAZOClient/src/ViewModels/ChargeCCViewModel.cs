@@ -126,9 +126,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				DisplayProgressMessage = "Processing payment...";
 				this.State = ProcessingState.ChoosingOptions;
 
-				// With no device list, manual card entry is the only choice.
-				if (!ShowDeviceList)
-					OnRadioButtonSelect("SaleManualCC");
+				// With no device list, manual card entry is the only choice. With one, the charge
+				// starts on the device, whose radio the view shows checked.
+				OnRadioButtonSelect(ShowDeviceList ? "SaleCC" : "SaleManualCC");
 			}
 			catch (WebException myEx)
 			{

@@ -18,7 +18,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public DelegateCommand(Action<object> execute, Func<object, bool> canExecute)
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            this.execute = execute;
             this.canExecute = canExecute;
         }
 
