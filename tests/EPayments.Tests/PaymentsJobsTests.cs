@@ -51,13 +51,13 @@ namespace EPayments.Tests
         /// <summary>
         /// The host's setup (Configure, LinkMerchant): a location, the merchant at it and a card device.
         /// </summary>
-        private MerchantResult Merchant(int dpmsMerchantId, bool deviceInUse = true)
+        private MerchantResult Merchant(int dpmsMerchantId)
         {
             var location = web.PostLocation(new Location { LocationId = -1, Description = "Front desk" });
             var merchant = web.PutMerchant(new MerchantResult { DpmsTenantId = tenant, DpmsMerchantId = dpmsMerchantId,
                 DpmsMerchantName = "Clinic " + dpmsMerchantId, ExternalMerchantId = "X" + dpmsMerchantId, LocationId = location.LocationId });
             web.PutDevice(new DeviceResult { DeviceId = 1000 + location.LocationId, LocationId = location.LocationId,
-                MerchantId = merchant.MerchantId, Description = "Card reader", DeviceInUse = deviceInUse });
+                MerchantId = merchant.MerchantId, Description = "Card reader", DeviceInUse = true });
             return merchant;
         }
 
