@@ -102,14 +102,15 @@ namespace EPaymentsStandIn
                 if (get) return Found(FindMerchant(v[0], v[1]));
                 sent["DpmsMerchantId"] = int.Parse(v[0]);
                 sent["DpmsTenantId"] = v[1];
-                // A PUT that names a stored MerchantId links that record: only its DPMS merchant, tenant,
-                // name and external id are set, so it keeps its location and region.
-                var named = Find(merchants, "MerchantId", (string)sent["MerchantId"]);
-                if (named != null)
+                // A PUT that finds a stored record, by the MerchantId it names or else by DPMS merchant and
+                // tenant, sets only its DPMS merchant, tenant, name and external id, so it keeps its location,
+                // credentials and region.
+                var stored = Find(merchants, "MerchantId", (string)sent["MerchantId"]) ?? FindMerchant(v[0], v[1]);
+                if (stored != null)
                 {
                     sent = new JObject(sent.Properties().Where(p => new[] { "DpmsMerchantId", "DpmsTenantId", "DpmsMerchantName", "ExternalMerchantId" }.Contains(p.Name)));
                 }
-                return Reply.Json(Save(merchants, named ?? FindMerchant(v[0], v[1]), sent, "MerchantId"));
+                return Reply.Json(Save(merchants, stored, sent, "MerchantId"));
             }
             if (get && Match(s, "merchants/customeronboarding") != null)
             {
@@ -514,10 +515,15 @@ namespace EPaymentsStandIn
         }
 
         /// <summary>
-        /// A CustomerOnboardingMerchantResult as sent, as the MerchantResult it is stored as.
+        /// A CustomerOnboardingMerchantResult as sent, as the MerchantResult it is stored as: a null
+        /// MerchantInUse (unknown) is neither stored nor merged over a stored one.
         /// </summary>
         private static JObject FromOnboarding(JObject sent)
         {
+            if (sent["MerchantInUse"]?.Type == JTokenType.Null)
+            {
+                sent.Remove("MerchantInUse");
+            }
             if (sent.ContainsKey("Description"))
             {
                 sent["DpmsMerchantName"] = sent["Description"];
