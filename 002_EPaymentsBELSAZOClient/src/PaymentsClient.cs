@@ -1573,6 +1573,7 @@ namespace EPaymentsBELSAZOClient
             logger.Debug($"Entered TransactionDetailsForDateRange with ({startDateString},{endDateString})");
 
             int result = (int)Result.Failure;
+            transactionsCount = 0;
             try
             {
                 DateTime startDate = new DateTime();

@@ -23,10 +23,11 @@ namespace EPaymentsBELSAZOClient
         public static PaymentsWebClient _instance = null;
         private static JsonSerializerSettings _jsonSerializerSettings = null;
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static PaymentsWebClient CreateInstance()
         {
-            // This lazy creation has no lock. Two threads calling at the same time can each build
-            // an instance and each reassign the shared serializer settings.
+            // Synchronized, so a second thread waits until the first has built the instance and set
+            // its addresses.
             if (_instance == null)
             {
                 _instance = new PaymentsWebClient();

@@ -68,8 +68,8 @@ namespace EPaymentsBELSAZOClient
                 {
                     client.Headers[HttpRequestHeader.Authorization] = $"Bearer {SecurityAccessToken}";
                 }
-                // With MaxTries at 2, a request is sent at most twice. If both tries end in 401,
-                // 403 or 503, the loop exits without throwing, and the caller's result stays null.
+                // With MaxTries at 2, a request is sent at most twice. A 401, 403 or 503 on the
+                // last try goes to the caller like any other error.
                 var retryCount = MaxTries;
                 while (retryCount > 0)
                 {
@@ -81,7 +81,7 @@ namespace EPaymentsBELSAZOClient
                     catch (WebException wex)
                     {
                         if (wex.Status == WebExceptionStatus.ProtocolError &&
-                            wex.Response is HttpWebResponse response)
+                            wex.Response is HttpWebResponse response && retryCount > 1)
                         {
                             if ((response.StatusCode == HttpStatusCode.Unauthorized ||
                                  response.StatusCode == HttpStatusCode.Forbidden) &&
@@ -95,10 +95,12 @@ namespace EPaymentsBELSAZOClient
                                 {
                                     client.Headers[HttpRequestHeader.Authorization] = $"Bearer {SecurityAccessToken}";
                                 }
+                                response.Close();
                                 retryCount--;
                             }
                             else if (response.StatusCode == HttpStatusCode.ServiceUnavailable)
                             {
+                                response.Close();
                                 retryCount--;
                                 continue;
                             }
@@ -141,7 +143,7 @@ namespace EPaymentsBELSAZOClient
                     catch (WebException wex)
                     {
                         if (wex.Status == WebExceptionStatus.ProtocolError &&
-                            wex.Response is HttpWebResponse response)
+                            wex.Response is HttpWebResponse response && retryCount > 1)
                         {
                             if ((response.StatusCode == HttpStatusCode.Unauthorized ||
                                  response.StatusCode == HttpStatusCode.Forbidden) &&
@@ -150,35 +152,35 @@ namespace EPaymentsBELSAZOClient
                                 // Concurrent calls that are refused at the same time share one
                                 // sign-in: only the first caller in the lock starts
                                 // AuthenticateTask, and the others await that same task.
+                                Task authenticateTask;
                                 lock (pendingAuthenticationLock)
                                 {
                                     if (pendingAuthenticateTask == null)
                                     {
                                         pendingAuthenticateTask = AuthenticateTask();
                                     }
+                                    authenticateTask = pendingAuthenticateTask;
                                 }
-                                // The field is read again outside the lock. It can already be null
-                                // if another caller finished and cleared it, and in that case
-                                // there is nothing to wait for.
-                                if (pendingAuthenticateTask != null)
-                                {
-                                    await pendingAuthenticateTask;
-                                }
+                                await authenticateTask;
                                 if (!string.IsNullOrEmpty(SecurityAccessToken))
                                 {
                                     client.Headers[HttpRequestHeader.Authorization] = $"Bearer {SecurityAccessToken}";
                                 }
+                                response.Close();
                                 retryCount--;
-                                // The shared task is cleared after each wait, so a later refusal
-                                // starts a fresh sign-in. A caller that clears it early can lead a
-                                // slower caller to start a second one.
+                                // The shared task is cleared once it is done, so a later refusal
+                                // starts a fresh sign-in; a task started since then is kept.
                                 lock (pendingAuthenticationLock)
                                 {
-                                    pendingAuthenticateTask = null;
+                                    if (pendingAuthenticateTask == authenticateTask)
+                                    {
+                                        pendingAuthenticateTask = null;
+                                    }
                                 }
                             }
                             else if (response.StatusCode == HttpStatusCode.ServiceUnavailable)
                             {
+                                response.Close();
                                 retryCount--;
                             }
                             else
@@ -223,7 +225,6 @@ namespace EPaymentsBELSAZOClient
 
         protected T GetData<T>(string path)
         {
-            // If all tries run out, GetData returns null, and deserializing null gives default(T).
             return JsonConvert.DeserializeObject<T>(GetData(path));
         }
 

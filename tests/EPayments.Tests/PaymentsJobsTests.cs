@@ -382,6 +382,14 @@ namespace EPayments.Tests
             Assert.EndsWith(message ?? ex.Message, utils.WebErrorResponseMessage(ex));
         }
 
+        [Fact]
+        public void TransactionTypes_CountsTheSignatureRejectionUndoAsAnUndoNotASale()
+        {
+            var type = TransactionType.UndoCCRejectSignature.ToString();
+            Assert.True(TransactionTypes.IsUndoTransactionType(type));
+            Assert.False(TransactionTypes.IsSaleTransactionType(type));
+        }
+
         /// <summary>
         /// Signs in as PaymentsWebClient.Authenticate does, with the test's credentials in place of
         /// PaymentsClient's.
@@ -389,11 +397,12 @@ namespace EPayments.Tests
         private class SigningInClient : PaymentsWebClient
         {
             public int SignIns;
+            public bool Refused;
 
             public override void Authenticate()
             {
                 SignIns++;
-                SecurityAccessToken = new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = StandInFixture.Password },
+                SecurityAccessToken = Refused ? "refused" : new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = StandInFixture.Password },
                     StandInFixture.Prefix).PostSecurityAcccessRequest().Token;
             }
 
@@ -408,6 +417,11 @@ namespace EPayments.Tests
             var client = new SigningInClient { BaseAddress = StandInFixture.Prefix, SecurityAccessToken = "expired" };
             Assert.NotNull(async ? await client.GetTenantsAsync() : client.GetTenants());
             Assert.Equal(1, client.SignIns);
+
+            client.Refused = true;
+            client.SecurityAccessToken = "expired";
+            var refused = async ? await Assert.ThrowsAsync<WebException>(client.GetTenantsAsync) : Assert.Throws<WebException>(() => client.GetTenants());
+            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
         }
 
         [Fact]

@@ -96,7 +96,7 @@ namespace EPaymentsBELSAZOClient.Models
                     _paymentPlanData.ActualAmountCharged = decimal.ToInt32(convertedValue);
 
                     if (_transactionType.Equals(TransactionType.PaymentPlanCC) ||
-                       _transactionType.Equals(TransactionType.PaymentPlanACH) && configurationResult.TotalIncludesSurcharge && configurationResult.SurchargeEnabled)
+                       _transactionType.Equals(TransactionType.PaymentPlanACH) && configurationResult?.TotalIncludesSurcharge == true && planSurchargeEnabled)
                     {
                         decimal surchargeAmountValue = Convert.ToDecimal(result.SurchargeAmount) * 100;
                         _paymentPlanData.ActualAmountCharged += decimal.ToInt32(surchargeAmountValue);

@@ -28,6 +28,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                 // caller.
                 for (int i = 0; i < MaxRetries; i++)
                 {
+                    response?.Dispose();
                     response = await base.SendAsync(request, cancellationToken);
                     // Success or one of the non-retryable error codes ends the loop at once; any
                     // other status is retried.

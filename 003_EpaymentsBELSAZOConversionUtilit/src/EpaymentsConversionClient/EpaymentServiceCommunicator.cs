@@ -1023,7 +1023,7 @@ namespace EpaymentsConversionClient
                 else
                 {
                     UtilitiesLogger.LogMessage("POST Failed - Status Code: " + post.StatusCode.ToString());
-                    UtilitiesLogger.LogMessage("POST Failed: " + post.Content.ToString());
+                    UtilitiesLogger.LogMessage("POST Failed: " + await postResult);
                     return authToken;
                 }
             }
@@ -1184,7 +1184,7 @@ namespace EpaymentsConversionClient
                     putResponse.statusCode = response.StatusCode;
                     return putResponse;
                 }
-                UtilitiesLogger.LogMessage("PUT Failed - Status Code: " + response.StatusCode.ToString() + "\n Response Content:" + response.Content.ToString());
+                UtilitiesLogger.LogMessage("PUT Failed - Status Code: " + response.StatusCode.ToString() + "\n Response Content:" + await response.Content.ReadAsStringAsync());
                 putResponse.statusCode = response.StatusCode;
             }
             catch (Exception ex)

@@ -28,6 +28,6 @@ namespace EPayments.WebAPI.Contracts
 
     public class LocationsResult
     {
-        private List<Location> Locations { get; set; }
+        public List<Location> Locations { get; set; }
     }
 }

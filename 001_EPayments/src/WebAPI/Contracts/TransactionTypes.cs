@@ -12,6 +12,7 @@ namespace EPayments.WebAPI.Contracts
         {
             TransactionType.UndoCC.ToString(),
             TransactionType.UndoACH.ToString(),
+            TransactionType.UndoCCRejectSignature.ToString(),
             EpaymentUndoType.VoidCC.ToString(),
             EpaymentUndoType.RefundCC.ToString(),
             EpaymentUndoType.RefundCCToVault.ToString(),
