@@ -1474,6 +1474,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				if (!results.LanterixTransactionId.HasValue)
 				{
 					HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. ");
+					return;
 				}
 				// Once the undo has posted, the host is told the transaction was cancelled, and
 				// the screen shows the voided message through the error view.
@@ -1605,10 +1606,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				var enc = new BmpBitmapEncoder();
 				enc.Frames.Add(BitmapFrame.Create(bitmapImage));
 				enc.Save(outStream);
-				System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream);
-				// The copy holds its own pixels. A Bitmap built straight from a stream needs that
-				// stream to stay open, and this stream is disposed on return.
-				return new System.Drawing.Bitmap(bitmap);
+				using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream))
+				{
+					// The copy holds its own pixels. A Bitmap built straight from a stream needs that
+					// stream to stay open, and this stream is disposed on return.
+					return new System.Drawing.Bitmap(bitmap);
+				}
 			}
 		}
 		#endregion

@@ -181,9 +181,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             get
             {
-                if (this._PaymentTransactionInfo != null)
+                if (this._PaymentTransactionInfo != null && (this._PaymentTransactionInfo.AmountAuthorized.HasValue || this._PaymentTransactionInfo.TransactionAmount.HasValue))
                 {
-                    // Throws if both AmountAuthorized and TransactionAmount are null.
                     decimal totalAmount = this._PaymentTransactionInfo.AmountAuthorized.HasValue
                         ? this._PaymentTransactionInfo.AmountAuthorized.Value
                         : this._PaymentTransactionInfo.TransactionAmount.Value;
@@ -363,16 +362,15 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 // and RegionCulture stays null.
                 this.RegionCulture = new CultureInfo(results.Language);
 
-                // The formatted values are raised again only for this region; other regions get
-                // the new culture only when a binding reads again.
                 if (TransactionRegion == Region.GB)
                 {
                     IsExpirationToBeRendered = false;
-
-                    this.RaisePropertyChanged(nameof(this.Amount));
-                    this.RaisePropertyChanged(nameof(this.AuthorizedAmount));
-                    this.RaisePropertyChanged(nameof(this.LocalTransactionTime));
                 }
+
+                this.RaisePropertyChanged(nameof(this.Amount));
+                this.RaisePropertyChanged(nameof(this.AuthorizedAmount));
+                this.RaisePropertyChanged(nameof(this.SurchargeAmount));
+                this.RaisePropertyChanged(nameof(this.LocalTransactionTime));
             }
             catch (System.Net.WebException ex)
             {

@@ -161,7 +161,6 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     // are null.
                     this.UndoChargeAmount = ((UndoTransactionInfo.AmountAuthorized ?? UndoTransactionInfo.TransactionAmount) + (UndoTransactionInfo.SurchargeAmountAuthorized ?? 0))?.ToString("C");
                 }
-                State = ProcessingState.ChoosingOptions;
             }
             else
             {
@@ -173,15 +172,17 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             var Result = await QueryRegionForTransactionAsync(UndoTransactionInfo.DpmsMerchantId, UndoTransactionInfo.DpmsTenantId);
             RegionCountry = Result.CountryCode;
-            // Region 4 always shows the device list and reformats the passed amount in pounds.
-            // That amount can be 0 here, which would show "£0.00" even when the amount above came
-            // from the original transaction.
+            // Region 4 always shows the device list and reformats a passed amount in pounds; with
+            // none passed, the amount above from the original transaction stays.
             if (Result.RegionId == 4)
             {
                 this.ShowDeviceList = true;
                 var culture = new System.Globalization.CultureInfo("en-GB");
 
-                this.UndoChargeAmount = (this.UndoChargePayment.Amount / 100.0).ToString("C", culture);
+                if (this.UndoChargePayment.Amount != 0)
+                {
+                    this.UndoChargeAmount = (this.UndoChargePayment.Amount / 100.0).ToString("C", culture);
+                }
             }
             else
             {
