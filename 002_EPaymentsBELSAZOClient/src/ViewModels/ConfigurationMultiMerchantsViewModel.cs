@@ -118,7 +118,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 tsysMerchantIdComboBox.Width = 130;
 
                 // Select index only if there is external merchant Id already present in DpmsMerchant
-                if (!string.IsNullOrEmpty(dpmsMerchants[counter].ExternalMerchantId))
+                if (tsysMerchants != null && !string.IsNullOrEmpty(dpmsMerchants[counter].ExternalMerchantId))
                 {
                     // Select index of merchant details, if matching external merchant Id got from FetchMerchant
                     tsysMerchantIdComboBox.SelectedIndex = tsysMerchants.FindIndex(merchantData => merchantData.ExternalMerchantId == dpmsMerchants[counter].ExternalMerchantId);

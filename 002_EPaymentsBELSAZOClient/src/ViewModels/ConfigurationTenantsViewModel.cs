@@ -162,6 +162,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 // same.
                 this.TenantViewModels.Add(editViewModel.TenantViewModel);
                 this.Tenants.Add(editViewModel.TenantViewModel.Tenant);
+                this.RaisePropertyChanged(nameof(this.HasTenants));
 
                 this.SetDirty();
                 this.HidePopupCommand.Execute(null);

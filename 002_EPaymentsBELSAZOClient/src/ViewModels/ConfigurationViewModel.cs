@@ -21,11 +21,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
         #region Private Data Members
         private bool practiceConfigIsNew;
         private readonly Dispatcher applicationDispatcher;
-        private List<Location> locations;
-        private List<Tenant> tenants;
-        private List<MerchantResult> merchants;
-        private List<MerchantResult> tsysMerchants;
-        private List<DeviceResult> devices;
+        private List<Location> locations = new List<Location>();
+        private List<Tenant> tenants = new List<Tenant>();
+        private List<MerchantResult> merchants = new List<MerchantResult>();
+        private List<MerchantResult> tsysMerchants = new List<MerchantResult>();
+        private List<DeviceResult> devices = new List<DeviceResult>();
         private PaymentsWebClient WebClient = PaymentsWebClient.CreateInstance();
         private ConfigurationResult configurationResult;
         private int selectedTab;
@@ -235,7 +235,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         /// <summary>
         /// The five queries run concurrently. Each one catches its own errors, so WhenAll always
-        /// completes, and any list whose query failed is left null.
+        /// completes, and any list whose query failed is left empty.
         /// </summary>
         private async Task GetAllSettings()
         {
@@ -426,9 +426,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 SaveMerchants(); 
                 SaveDevices();
                 
-                // Checks only the supplied data, while MultiMerchantViewModel is set only when the
+                // MultiMerchantViewModel is set only when merchant data was supplied and the
                 // merchant query also returned entries.
-                if (MultiMerchantsData != null)
+                if (MultiMerchantViewModel != null)
                 {
                     SaveMultiMerchant();
                 }
@@ -451,6 +451,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 if (practiceConfigIsNew)
                 {
                     WebClient.PostConfiguration(PracticeConfig);
+                    practiceConfigIsNew = false;
                 }
                 else
                 {
@@ -526,7 +527,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     {
                         Description = deviceViewModel.Description,
                         DeviceId = deviceViewModel.Id,
-                        LocationId = deviceViewModel.Location.LocationId,
+                        LocationId = deviceViewModel.Location?.LocationId ?? 0,
                         ExternalDeviceId = deviceViewModel.ExternalDeviceId
                     };
 
