@@ -228,10 +228,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public IEnumerable GetErrors(string propertyName)
         {
             string propertyErrors;
-            // An unknown or valid property yields null; a failing one yields its message string,
-            // which WPF enumerates as an IEnumerable.
+            // An unknown or valid property yields null; a failing one yields its one message.
             _propertyErrors.TryGetValue(propertyName, out propertyErrors);
-            return propertyErrors;
+            return propertyErrors == null ? null : new[] { propertyErrors };
         }
 
         /// <summary>

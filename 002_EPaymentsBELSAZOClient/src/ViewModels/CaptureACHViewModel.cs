@@ -200,11 +200,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     return "";
                 }
 
-                // This uses only "Approved" and "Created". A "Submitted" response is counted as
-                // success by IsSuccess but falls to the last branch here and shows as "Submitted -
-                // text".
+                // The same responses as IsSuccess count as captured.
                 if (TransactionResultModel.Response.Contains("Approved", StringComparison.OrdinalIgnoreCase) ||
-                    TransactionResultModel.Response.Contains("Created", StringComparison.OrdinalIgnoreCase))
+                    TransactionResultModel.Response.Contains("Created", StringComparison.OrdinalIgnoreCase) ||
+                    TransactionResultModel.Response.Contains("Submitted", StringComparison.OrdinalIgnoreCase))
                 {
                     return "Account Successfully Captured!";
                 }
@@ -369,6 +368,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch(System.Exception ex)
             {
+                HandleChargeError(ex.Message);
                 Console.WriteLine("Error occurred creating background worker: " + ex.ToString());
             }
         }

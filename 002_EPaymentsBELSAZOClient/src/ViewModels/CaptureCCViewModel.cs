@@ -525,8 +525,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var toolkitVersion = GetToolkitVersion(PaymentsClient.DpmsTenantId, CaptureCCModel.DpmsMerchantId, deviceId);
 
                 // Check for updated version of Toolkit
-                int CompareLocalApiVersion = Int32.Parse(typeof(PaymentsWebClient).Assembly.GetName().Version.ToString().Replace(".", ""));
-                if (Int32.Parse(toolkitVersion.VersionNumber.Replace(".", "")) > CompareLocalApiVersion)
+                Version CompareLocalApiVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
+                if (new Version(toolkitVersion.VersionNumber) > CompareLocalApiVersion)
                 {
                     UpdateAvailable = toolkitVersion.UpdateAvailable;
                     UpdateMessage = toolkitVersion.UpdateMessage;

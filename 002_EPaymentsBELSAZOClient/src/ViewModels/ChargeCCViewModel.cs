@@ -1168,8 +1168,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				this.DeviceId = deviceId;
 
 				ToolkitVersionResult version = GetToolkitVersion(PaymentsClient.DpmsTenantId, this.ChargeModel.DpmsMerchantId, deviceId);
-				int currentVersion = Int32.Parse(typeof(PaymentsWebClient).Assembly.GetName().Version.ToString().Replace(".", ""));
-				if (Int32.Parse(version.VersionNumber.Replace(".", "")) > currentVersion)
+				Version currentVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
+				if (new Version(version.VersionNumber) > currentVersion)
 				{
 					UpdateAvailable = version.UpdateAvailable;
 					UpdateMessage = version.UpdateMessage;

@@ -633,8 +633,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var settings = new EPaymentsBELSAZOClientToolkitSettings();
 
                 // The version check is served from the file while it is less than 8 hours old. The
-                // write below updates the timestamp, so one server call is made per 8-hour window.
-                if (File.Exists(fullPath) && DateTime.UtcNow - File.GetLastWriteTimeUtc(fullPath) < TimeSpan.FromHours(8))
+                // file keeps the time of the last server call, so one call is made per 8-hour window.
+                var checkedUtc = File.GetLastWriteTimeUtc(fullPath);
+                if (File.Exists(fullPath) && DateTime.UtcNow - checkedUtc < TimeSpan.FromHours(8))
                 {
                     //read config
                     settings = JsonConvert.DeserializeObject<EPaymentsBELSAZOClientToolkitSettings>(File.ReadAllText(fullPath));
@@ -659,6 +660,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     //get a new response from client
                     result = WebClient.CheckToolkitVersion(request);
                     settings.ToolkitVersionResult = result;
+                    checkedUtc = DateTime.UtcNow;
                 }
                 //If device id is a fixed card id like CP or default dpms we want to always load that manually, that way we don't cache them in the json
                 if (deviceId != FixedDeviceIds.DefaultDevice 
@@ -669,6 +671,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 //Update version result in file
                 File.WriteAllText(fullPath, JsonConvert.SerializeObject(settings, formatting: Formatting.Indented));
+                File.SetLastWriteTimeUtc(fullPath, checkedUtc);
                 return settings.ToolkitVersionResult;
             }
             catch

@@ -401,11 +401,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 int selectedDeviceId = this.SelectedDevice.DeviceId;
                 // This version lookup runs on the UI thread before the worker starts.
                 var version = GetToolkitVersion(PaymentsClient.DpmsTenantId, ReprintReceiptTransactionInfo.DpmsMerchantId, selectedDeviceId);
-                var toolkitVersion = int.Parse(typeof(PaymentsWebClient).Assembly.GetName().Version.ToString().Replace(@".", @""));
+                var toolkitVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
 
                 // The update notice is set only when the server version number is greater than
                 // this assembly's; the reprint still goes ahead either way.
-                if (int.Parse(version.VersionNumber.Replace(@".", @"")) > toolkitVersion)
+                if (new Version(version.VersionNumber) > toolkitVersion)
                 {
                     this.UpdateAvailable = version.UpdateAvailable;
                     this.UpdateMessage = version.UpdateMessage;

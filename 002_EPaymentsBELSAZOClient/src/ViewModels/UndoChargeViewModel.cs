@@ -218,8 +218,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 }
 
                 var versionResult = this.GetToolkitVersion(PaymentsClient.DpmsTenantId, UndoTransactionInfo.DpmsMerchantId, this.DeviceId);
-                var clientVersion = int.Parse(Assembly.GetAssembly(typeof(PaymentsWebClient)).GetName().Version.ToString().Replace(".", ""));
-                if (int.Parse(versionResult.VersionNumber.Replace(".", "")) > clientVersion)
+                var clientVersion = Assembly.GetAssembly(typeof(PaymentsWebClient)).GetName().Version;
+                if (new Version(versionResult.VersionNumber) > clientVersion)
                 {
                     UpdateAvailable = versionResult.UpdateAvailable;
                     UpdateMessage = versionResult.UpdateMessage;

@@ -59,7 +59,7 @@ namespace EPaymentsBELSAZOClient.ManualEntryTokenProviders.GpiPayFields
             await webView.EnsureCoreWebView2Async(environment);
 
             webView.CoreWebView2.Settings.AreDefaultContextMenusEnabled = false;
-            webView.CoreWebView2.Settings.AreDevToolsEnabled = false;
+            webView.CoreWebView2.Settings.AreDevToolsEnabled = showBrowserDevTools;
             webView.CoreWebView2.Settings.AreHostObjectsAllowed = false;
             webView.CoreWebView2.Settings.IsBuiltInErrorPageEnabled = false;
             webView.CoreWebView2.Settings.IsStatusBarEnabled = false;
@@ -116,9 +116,9 @@ namespace EPaymentsBELSAZOClient.ManualEntryTokenProviders.GpiPayFields
             var tempPath = Path.GetTempPath();
             var tempUserDataFolder = Path.Combine(tempPath, "LANTERIX.EPay3.WebView.PID-" + Process.GetCurrentProcess().Id);
 
-            var payFieldsHost = new PayFieldsHost(payFieldsConfig, tempUserDataFolder);
             if (!IsWebViewRuntimeInstalled())
                 PayFieldsConfig.ThrowConfigurationException("WebView2 runtime installation required.");
+            var payFieldsHost = new PayFieldsHost(payFieldsConfig, tempUserDataFolder);
             var cardInfoFound = payFieldsHost.ShowDialog();
 
 
