@@ -8,18 +8,22 @@ using System.Collections.ObjectModel;
 namespace EPaymentsBELSAZOClient.ViewModels
 {
     /// <summary>
-    /// Edits a device's description, external id and location in place on the device view model, so
-    /// cancelling does not undo changes already made.
+    /// Edits a device's description, external id and location in place on the device view model;
+    /// cancelling puts back the description and location it had.
     /// </summary>
     public class CustomerOnboardingEditDeviceViewModel : ViewModelBase
     {
         public CustomerOnboardingDeviceViewModel Device { get; set; }
 
         ObservableCollection<CustomerOnboardingEditDeviceLocationViewModel> locations = new ObservableCollection<CustomerOnboardingEditDeviceLocationViewModel>();
+        private readonly string originalDescription;
+        private readonly Location originalLocation;
         
         public CustomerOnboardingEditDeviceViewModel(CustomerOnboardingDeviceViewModel deviceViewModel, List<Location> locations)
         {
             this.Device = deviceViewModel;
+            this.originalDescription = deviceViewModel.Description;
+            this.originalLocation = deviceViewModel.Location;
             ContinueCommand = new DelegateCommand(OnContinue, OnCanContinue);
             CancelCommand = new DelegateCommand(OnCancel);
 
@@ -27,9 +31,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 CustomerOnboardingEditDeviceLocationViewModel locationVM = new CustomerOnboardingEditDeviceLocationViewModel(location);
                 // Matches on LocationId, so the device's current location is preselected even when
-                // it is a different instance; this requires deviceViewModel.Location to be
-                // non-null.
-                locationVM.IsSelected = deviceViewModel.Location.LocationId == location.LocationId;
+                // it is a different instance; a device with no location starts with none selected.
+                locationVM.IsSelected = deviceViewModel.Location?.LocationId == location.LocationId;
                 // Subscribed after IsSelected is set, so the initial selection does not write back
                 // to the device.
                 locationVM.PropertyChanged += LocationVM_PropertyChanged;
@@ -115,6 +118,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// <param name="param">null.</param>
         private void OnCancel(object param)
         {
+            this.Device.Description = this.originalDescription;
+            this.Device.Location = this.originalLocation;
             if (this.CancelledEvent != null)
             {
                 this.CancelledEvent(this, new EventArgs());

@@ -26,8 +26,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public string Description
         {
             get { return (Location != null) ? Location.Description : null; }
-            // The description is written straight into the wrapped location view model, so Cancel
-            // does not undo typing already made.
+            // The description is written straight into the wrapped location view model; Cancel
+            // puts back the contract's.
             set
             {
                 if (Location != null)
@@ -105,6 +105,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void OnCancel(object param)
         {
+            Description = Location.Location.Description;
+            ShowDevices = Location.Location.ShowDevices ?? true;
             if (CancelledEvent != null)
             {
                 CancelledEvent(this, new System.EventArgs());

@@ -17,10 +17,14 @@ namespace EPaymentsBELSAZOClient.ViewModels
         
         private ObservableCollection<CustomerOnboardingEditMerchantLocationViewModel> locations =
             new ObservableCollection<CustomerOnboardingEditMerchantLocationViewModel>();
+        private readonly string originalDescription;
+        private readonly Location originalLocation;
         
         public CustomerOnboardingEditMerchantViewModel(CustomerOnboardingMerchantViewModel merchant, List<Location> locations)
         {
             Merchant = merchant;
+            originalDescription = merchant.Description;
+            originalLocation = merchant.Location;
 
             ContinueCommand = new DelegateCommand(OnContinue, OnCanContinue);
             CancelCommand = new DelegateCommand(OnCancel);
@@ -35,7 +39,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 };
                 
                 // Each location is subscribed so that selecting it updates the merchant at once,
-                // not just on Continue.
+                // not just on Continue; Cancel puts the first description and location back.
                 vm.PropertyChanged += LocationVM_PropertyChanged;
                 
                 Locations.Add(vm);
@@ -129,6 +133,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void OnCancel(object param)
         {
+            Merchant.Description = originalDescription;
+            Merchant.Location = originalLocation;
             if (CancelledEvent != null)
             {
                 CancelledEvent(this, new System.EventArgs());

@@ -71,8 +71,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // Retrieve the install path from the registry
                 string itemPath = @"SOFTWARE\WOW6432Node\CymeVel\ePayments\v3";
-                // The 32-bit registry view is tried first and the plain key second; the key is not
-                // disposed.
+                // The 32-bit registry view is tried first and the plain key second; the key is
+                // closed once the path is read.
                 RegistryKey key;
                 key = Registry.LocalMachine.OpenSubKey(itemPath);
 
@@ -91,6 +91,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                         path = Path.Combine(key.GetValue("InstallPath") as string, "Clover Customer Onboarding Instructions.pdf");
                     }
                 }
+                key?.Close();
 
                 if (File.Exists(path))
                 {

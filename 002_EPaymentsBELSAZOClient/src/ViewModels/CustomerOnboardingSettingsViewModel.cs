@@ -153,8 +153,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void OnEditLocation(object param)
         {
             var vm = param as CustomerOnboardingLocationViewModel;
-			// The popup edits the passed row view model directly, so Cancel does not undo changes
-			// made to it; only the Finished path marks it dirty.
+			// The popup edits the passed row view model directly and puts it back on Cancel; only
+			// the Finished path marks it dirty.
 			var editViewModel = new CustomerOnboardingEditLocationViewModel(param as CustomerOnboardingLocationViewModel);
 
 			editViewModel.CancelledEvent += (sender, e) =>
@@ -208,6 +208,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 editViewModel.Location.SetDirty();
                 this.LocationViewModels.Add(editViewModel.Location);
                 this.Locations.Add(editViewModel.Location.Location);
+                RaisePropertyChanged("HasLocations");
 
                 // Mark view model as modified
                 SetDirty();
@@ -298,12 +299,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void OnAddMerchant(object param)
         {
-            // New merchants start with id -1 and region 4, not DefaultRegionId.
+            // New merchants start with id -1 and the default region.
             var merchant = new CustomerOnboardingMerchantResult()
             {
                 MerchantId = -1,
                 ExternalMerchantId = string.Empty,
-                RegionId = 4,
+                RegionId = DefaultRegionId,
                 Description = string.Empty,
                 LocationId = 1
             };
@@ -342,7 +343,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     ExternalMerchantId = editViewModel.Merchant.ExternalMerchantId,
                     RegionId = editViewModel.Merchant.RegionId,
                     Description = editViewModel.Merchant.Description,
-                    LocationId = this.locations.FirstOrDefault(l => l.Description == editViewModel.Merchant.LocationName).LocationId,
+                    LocationId = editViewModel.Merchant.Location?.LocationId ?? 1,
                 });
                 
                 // Raised with an empty name so HasMerchants and the other computed flags are read
@@ -367,18 +368,29 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public ICommand AuthorizeMerchantCommand { get; set; }
 
         /// <summary>
-        /// A null Location on the merchant throws at vm.Location.LocationId before the try block.
-        /// Only WebException is caught; any other failure escapes the command.
+        /// A merchant whose location is not loaded is authorized at the location it was stored
+        /// with. Only WebException is caught, and when no page can be had it is shown in the
+        /// progress panel; any other failure escapes the command.
         /// </summary>
         private void OnAuthorizeMerchant(object param)
         {
             var vm = param as CustomerOnboardingMerchantViewModel;
             var authUrl = string.Empty;
             var hasError = false;
-            var errorUrl = this.WebClient.GetErrorUrlForCustomerOnboarding();
+            string errorUrl;
             try
             {
-                authUrl = WebClient.GetAuthorizeMerchantUrlForCloverCustomerOnboarding(vm.Location.LocationId, vm.RegionId, vm.MerchantId);
+                errorUrl = this.WebClient.GetErrorUrlForCustomerOnboarding();
+            }
+            catch (System.Net.WebException ex)
+            {
+                Owner.ProgressMessage = ex.Message;
+                Owner.ProgressVisible = true;
+                return;
+            }
+            try
+            {
+                authUrl = WebClient.GetAuthorizeMerchantUrlForCloverCustomerOnboarding(vm.Location?.LocationId ?? Merchants.First(m => m.MerchantId == vm.MerchantId).LocationId, vm.RegionId, vm.MerchantId);
             }
             catch(System.Net.WebException ex)
             {
@@ -387,7 +399,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 // On failure the popup is still shown, pointed at the service's error page with
                 // the message in the query string, and hasError tells the popup which case it is
                 // in.
-                authUrl = errorUrl + "?error=" + responseError;
+                authUrl = errorUrl + "?error=" + Uri.EscapeDataString(responseError);
                 hasError = true;
             }
             
@@ -408,8 +420,20 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // After the popup finishes, the merchant is fetched again so the external id set
                 // by the authorisation flow is copied into both the raw list and the row. If
-                // nothing comes back the external id becomes null.
-                var response = WebClient.GetMerchantsForCustomerOnboarding(vm.MerchantId);
+                // nothing comes back the external id becomes null. A failed fetch leaves the
+                // merchant as it was and shows the error as a failed save does.
+                List<CustomerOnboardingMerchantResult> response;
+                try
+                {
+                    response = WebClient.GetMerchantsForCustomerOnboarding(vm.MerchantId);
+                }
+                catch (System.Net.WebException ex)
+                {
+                    Owner.ProgressMessage = ex.Message;
+                    Owner.ProgressVisible = true;
+                    HidePopupCommand.Execute(null);
+                    return;
+                }
 
                 vm.RaisePropertyChanged("");
                 vm.SetDirty();
@@ -528,8 +552,18 @@ namespace EPaymentsBELSAZOClient.ViewModels
             var vm = param as CustomerOnboardingMerchantViewModel;
             var retrieveUrl = string.Empty;
             bool hasError = false;
-            var errorUrl = this.WebClient.GetErrorUrlForCustomerOnboarding();
-            var successUrl = this.WebClient.GetSuccessUrlForCustomerOnboarding();
+            string errorUrl, successUrl;
+            try
+            {
+                errorUrl = this.WebClient.GetErrorUrlForCustomerOnboarding();
+                successUrl = this.WebClient.GetSuccessUrlForCustomerOnboarding();
+            }
+            catch (System.Net.WebException ex)
+            {
+                Owner.ProgressMessage = ex.Message;
+                Owner.ProgressVisible = true;
+                return;
+            }
             var successMessage = "The payment devices associated with your Clover merchant account have been successfully refreshed. You may now close this window and return to Payment Manager. Please save the list of devices before making any additional changes.";
             // Starts empty so that a failed refresh, once its popup is finished, leaves the device
             // list empty rather than null.
@@ -538,15 +572,15 @@ namespace EPaymentsBELSAZOClient.ViewModels
             try
             {
                 refreshedDevices = WebClient.RefreshDevicesForCustomerOnboarding(vm.MerchantId);
-                // The success message goes into the query string without encoding, and so does the
-                // error text below.
+                // The success message goes into the query string as it is; the error text below is
+                // escaped.
                 retrieveUrl = successUrl + "?success=" + successMessage;
             }
             catch (System.Net.WebException ex)
             {
                 var webUtils = new WebUtils();
                 var responseError = webUtils.WebErrorResponseMessage(ex);
-                retrieveUrl = errorUrl + "?error=" + responseError;
+                retrieveUrl = errorUrl + "?error=" + Uri.EscapeDataString(responseError);
                 hasError = true;
             }
 

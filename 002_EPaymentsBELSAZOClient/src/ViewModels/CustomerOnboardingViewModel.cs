@@ -28,10 +28,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private bool initializing = true;
         private bool loading = true;
         private string progressMessage = "Initializing...";
-        public int DefaultRegionId;
-        private List<Location> locations;
-        private List<CustomerOnboardingMerchantResult> merchants;
-        private List<DeviceResult> devices;
+        public int DefaultRegionId = 4;
+        private List<Location> locations = new List<Location>();
+        private List<CustomerOnboardingMerchantResult> merchants = new List<CustomerOnboardingMerchantResult>();
+        private List<DeviceResult> devices = new List<DeviceResult>();
         private string instructions;
         private ObservableCollection<CustomerOnboardingViewModelBase> _customerOnboardingViewModels = new ObservableCollection<CustomerOnboardingViewModelBase>();
         private int selectedTab;
@@ -89,16 +89,23 @@ namespace EPaymentsBELSAZOClient.ViewModels
          
         private async Task GetAllSettings()
         {
+            string message = this.ProgressMessage;
             Task locationQueryTask = (QueryLocations());
             Task merchantQueryTask = (QueryMerchants());
             Task deviceQueryTask = (QueryDevices());
             Task regionQueryTask = (QueryRegions());
-            // Each query catches its own exceptions, so WhenAll always completes, and any list
-            // whose query failed is left null when the tabs are built.
+            // Each query catches its own exceptions, so WhenAll always completes, and a list the
+            // service has nothing for (404) stays empty.
             await Task.WhenAll(locationQueryTask, merchantQueryTask, deviceQueryTask, regionQueryTask);
             
             Action action = () =>
             {
+                // A failed query has put its message in the progress panel, which then stays
+                // open, and no tabs are built from its missing data.
+                if (this.ProgressMessage != message)
+                {
+                    return;
+                }
                 this.ProgressVisible = false;
                 // IsDirty ignores writes while initializing is true, so this must be cleared
                 // before the tabs are built for edits to count. Any dirty flags raised during
@@ -136,13 +143,13 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var regions = await WebClient.GetRegionsAsync();
                 var firstOrDefault = regions.FirstOrDefault();
                 // Falls back to region 4 when the service returns no regions. If the query fails
-                // instead, DefaultRegionId keeps its initial 0.
+                // instead, DefaultRegionId keeps its initial 4.
                 DefaultRegionId = firstOrDefault?.RegionId ?? 4;
             }
             catch (System.Net.WebException ex)
             {
                 // A 404 is taken to mean "nothing configured yet" and is not shown to the user;
-                // the list simply stays null.
+                // the default region stays.
                 if (!ex.Message.Contains("404"))
                 {
                     this.ProgressMessage = ex.Message;
@@ -387,7 +394,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                         {
                             MerchantId = merchant.MerchantId,
                             ExternalMerchantId = merchant.ExternalMerchantId,
-                            LocationId = merchant.Location.LocationId,
+                            LocationId = merchant.Location?.LocationId ?? Merchants.First(m => m.MerchantId == merchant.MerchantId).LocationId,
                             RegionId = merchant.RegionId,
                             Description = merchant.Description
                         });
@@ -406,7 +413,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     {
                         Description = device.Description,
                         DeviceId = device.DeviceId,
-                        LocationId = device.Location.LocationId,
+                        LocationId = device.Location?.LocationId ?? device.LocationId,
                         ExternalDeviceId = device.ExternalDeviceId
                     };
                     // Devices are only ever updated, never created here, so every dirty device
@@ -431,7 +438,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void OnHidePopup(object param)
         {
             this.HideCurrentPopup();
-            this.PopupVisible = false;
+            this.PopupVisible = this.popupList.Count > 0;
         }
 
 
