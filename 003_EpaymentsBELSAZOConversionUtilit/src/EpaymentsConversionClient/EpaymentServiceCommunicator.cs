@@ -30,7 +30,7 @@ namespace EpaymentsConversionClient
             _loadedAssemblies = new Dictionary<string, Assembly>();
             // The resolver is hooked up once, in the static constructor. It only runs for
             // assemblies the runtime cannot find on its own.
-            AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             _loadedAssemblies.Clear();
         }
 
@@ -112,10 +112,10 @@ namespace EpaymentsConversionClient
 
                 // Only an OK result is passed on. Anything else leaves a default model whose
                 // ResponseCode is not OK.
-                BlobUrlModel getTenantsResponse = await GetBlobUrlAsync(conversionBaseUrl, authenticationToken);
-                if (getTenantsResponse.ResponseCode == HttpStatusCode.OK)
+                BlobUrlModel blobUrlResult = await GetBlobUrlAsync(conversionBaseUrl, authenticationToken);
+                if (blobUrlResult.ResponseCode == HttpStatusCode.OK)
                 {
-                    getBlobUrlResponse = getTenantsResponse;
+                    getBlobUrlResponse = blobUrlResult;
                     return getBlobUrlResponse;
                 }
                 else
@@ -159,7 +159,7 @@ namespace EpaymentsConversionClient
             return string.Empty;
         }
 
-        public async Task<int> GetConversionJobStatusAsync(string conversionJobId, string strAuthenticationToken)
+        public async Task<int> GetConversionJobStatusAsync(string conversionJobId, string authenticationToken)
         {
             UtilitiesLogger.LogMessage("Getting Conversion Job Status for Job Id: " + conversionJobId);
             
@@ -172,11 +172,11 @@ namespace EpaymentsConversionClient
 
             try
             {
-                ConversionJobStatusJson conversionJob = await GetJobStatusAsync(conversionBaseUrl, strAuthenticationToken);
-                if (conversionJob.ResponseCode == HttpStatusCode.OK)
+                ConversionJobStatusJson jobStatusResponse = await GetJobStatusAsync(conversionBaseUrl, authenticationToken);
+                if (jobStatusResponse.ResponseCode == HttpStatusCode.OK)
                 {
                     // -1 is the sentinel for "no status", both on failure and on an exception.
-                    return conversionJob.status;
+                    return jobStatusResponse.status;
                 }
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace EpaymentsConversionClient
             return -1;
         }
 
-        public async Task<ConversionFileStatusData> GetConversionFilesStatusAsync(string conversionJobId, string strAuthenticationToken)
+        public async Task<ConversionFileStatusData> GetConversionFilesStatusAsync(string conversionJobId, string authenticationToken)
         {
             UtilitiesLogger.LogMessage("Getting Conversion Job Status for Job Id: " + conversionJobId);
 
@@ -204,13 +204,13 @@ namespace EpaymentsConversionClient
 
             try
             {
-                ConversionFileStatusJson conversionJob = await GetJobFileStatusAsync(conversionBaseUrl, strAuthenticationToken);
-                if (conversionJob.ResponseCode == HttpStatusCode.OK)
+                ConversionFileStatusJson fileStatusResponse = await GetJobFileStatusAsync(conversionBaseUrl, authenticationToken);
+                if (fileStatusResponse.ResponseCode == HttpStatusCode.OK)
                 { 
-                    conversionFileStatus.fileCount = conversionJob.fileCount;
-                    conversionFileStatus.completedCount = conversionJob.completedCount;
+                    conversionFileStatus.fileCount = fileStatusResponse.fileCount;
+                    conversionFileStatus.completedCount = fileStatusResponse.completedCount;
                     // The service's ccTokensCount is exposed to callers as tokenCount.
-                    conversionFileStatus.tokenCount = conversionJob.ccTokensCount;
+                    conversionFileStatus.tokenCount = fileStatusResponse.ccTokensCount;
 
                     return conversionFileStatus;
                 }
@@ -262,7 +262,7 @@ namespace EpaymentsConversionClient
             return -1;
         }
 
-        public async Task<List<ConvertedCcTokenData>> GetConvertedCcTokensListAsync(string strAuthenticationToken)
+        public async Task<List<ConvertedCcTokenData>> GetConvertedCcTokensListAsync(string authenticationToken)
         {
             List<ConvertedCcTokenData> convertedTokens = new List<ConvertedCcTokenData>();
             UtilitiesLogger.LogMessage("Getting Converted Tokens"); 
@@ -276,7 +276,7 @@ namespace EpaymentsConversionClient
             try
             {
                 // On any failure the empty list created above is returned, never null.
-                convertedTokens = await GetConvertedCcTokensAsync(conversionBaseUrl, strAuthenticationToken);
+                convertedTokens = await GetConvertedCcTokensAsync(conversionBaseUrl, authenticationToken);
             }
             catch (Exception ex)
             {
@@ -286,7 +286,7 @@ namespace EpaymentsConversionClient
             return convertedTokens;
         }
 
-        public async Task<List<AchTokenJsonData>> GetConvertedAchTokensListAsync(string strAuthenticationToken)
+        public async Task<List<AchTokenJsonData>> GetConvertedAchTokensListAsync(string authenticationToken)
         {
             List<AchTokenJsonData> convertedTokens = new List<AchTokenJsonData>();
             UtilitiesLogger.LogMessage("Getting Converted Tokens");
@@ -299,7 +299,7 @@ namespace EpaymentsConversionClient
 
             try
             {
-                convertedTokens = await GetConvertedAchTokensAsync(conversionBaseUrl, strAuthenticationToken);
+                convertedTokens = await GetConvertedAchTokensAsync(conversionBaseUrl, authenticationToken);
             }
             catch (Exception ex)
             {
@@ -309,7 +309,7 @@ namespace EpaymentsConversionClient
             return convertedTokens;
         }
 
-        public async Task<MerchantResponseModel> GetDpmsMerchantInfoAsync(string dpmsMerchantId, string dpmsTenantId, string authenticationToken, bool checkAchCredientals)
+        public async Task<MerchantResponseModel> GetDpmsMerchantInfoAsync(string dpmsMerchantId, string dpmsTenantId, string authenticationToken, bool checkAchCredentials)
         {
             UtilitiesLogger.LogMessage("Get MerchantId - GetDpmsMerchantInfo");
             MerchantResponseModel merchantInfoResponse = new MerchantResponseModel();
@@ -320,13 +320,13 @@ namespace EpaymentsConversionClient
             // its own call.
             ConversionUtilities.SetTlsVersion();
 
-            UtilitiesLogger.LogMessage(string.Format("\tEpaymentServiceCommunicator::GetMerchantIdInfo - checkAchCredientals - {0}\n", checkAchCredientals ? "true" : "false"));
+            UtilitiesLogger.LogMessage(string.Format("\tEpaymentServiceCommunicator::GetMerchantIdInfo - checkAchCredientals - {0}\n", checkAchCredentials ? "true" : "false"));
 
             var conversionBaseUrl = appSettings.AppSettings.Settings["epaymentsConversionBaseAddress"].Value;
             conversionBaseUrl += appSettings.AppSettings.Settings["ePaymentsEndpointUrl"].Value;
             // string.Format writes the bool as "True" or "False" into placeholder {2}. {0} is the
             // merchant id and {1} is the tenant id.
-            conversionBaseUrl += string.Format(appSettings.AppSettings.Settings["getMerchantId"].Value, dpmsMerchantId, dpmsTenantId, checkAchCredientals);
+            conversionBaseUrl += string.Format(appSettings.AppSettings.Settings["getMerchantId"].Value, dpmsMerchantId, dpmsTenantId, checkAchCredentials);
 
             UtilitiesLogger.LogMessage("Get Merchant Id URL: " + conversionBaseUrl);
 
@@ -339,11 +339,11 @@ namespace EpaymentsConversionClient
                     return merchantInfoResponse;
                 }
 
-                MerchantResponseModel getTenantsResponse = await GetDpmsMerchantInfoAsync(conversionBaseUrl, authenticationToken);
-                if (getTenantsResponse.ResponseCode == HttpStatusCode.OK)
+                MerchantResponseModel merchantResponse = await GetDpmsMerchantInfoAsync(conversionBaseUrl, authenticationToken);
+                if (merchantResponse.ResponseCode == HttpStatusCode.OK)
                 {
-                    merchantInfoResponse = getTenantsResponse;
-                    merchantInfoResponse.ResponseCode = getTenantsResponse.ResponseCode;
+                    merchantInfoResponse = merchantResponse;
+                    merchantInfoResponse.ResponseCode = merchantResponse.ResponseCode;
                     return merchantInfoResponse;
                 }
                 else
@@ -546,7 +546,7 @@ namespace EpaymentsConversionClient
                 {
                     // .Result blocks on the body read that was started above. It is only reached
                     // on a non-OK status.
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch(Exception ex)
@@ -582,22 +582,22 @@ namespace EpaymentsConversionClient
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
                     // One model is built per entry, with ResponseCode set to OK on each one.
-                    List<V1ConversionJobModel>getTenantsResults = JsonConvert.DeserializeObject<List<V1ConversionJobModel>>(await resultTask);
+                    List<V1ConversionJobModel> conversionJobResults = JsonConvert.DeserializeObject<List<V1ConversionJobModel>>(await resultTask);
                     UtilitiesLogger.LogMessage("GET Successful");
                     
-                    foreach (V1ConversionJobModel lastStep in getTenantsResults)
+                    foreach (V1ConversionJobModel conversionJobResult in conversionJobResults)
                     {
 
                         var conversionJobModel = new V1ConversionJobModel
                         {
-                            BatchId = lastStep.BatchId,
-                            JobId = lastStep.JobId,
-                            DpmsTenantId = lastStep.DpmsTenantId,
+                            BatchId = conversionJobResult.BatchId,
+                            JobId = conversionJobResult.JobId,
+                            DpmsTenantId = conversionJobResult.DpmsTenantId,
                             ResponseCode = HttpStatusCode.OK
                         };
 
-                        UtilitiesLogger.LogMessage("DPMSTenantId: " + lastStep.DpmsTenantId);
-                        UtilitiesLogger.LogMessage("JobId: " + lastStep.JobId.ToString());
+                        UtilitiesLogger.LogMessage("DPMSTenantId: " + conversionJobResult.DpmsTenantId);
+                        UtilitiesLogger.LogMessage("JobId: " + conversionJobResult.JobId.ToString());
                         getResponseList.Add(conversionJobModel);
                     }
 
@@ -605,7 +605,7 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
@@ -651,7 +651,7 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
@@ -716,7 +716,7 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
@@ -781,7 +781,7 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
@@ -795,7 +795,7 @@ namespace EpaymentsConversionClient
 
         private static async Task<ConversionJobStatusJson> GetJobStatusAsync(string conversionUrl, string authenticationToken)
         {
-            ConversionJobStatusJson conversionJobModel = new ConversionJobStatusJson();
+            ConversionJobStatusJson conversionJobStatus = new ConversionJobStatusJson();
 
             try
             {
@@ -807,7 +807,7 @@ namespace EpaymentsConversionClient
                 if (string.IsNullOrEmpty(conversionUrl))
                 {
                     UtilitiesLogger.LogMessage("GetJobStatusAsync URL is empty");
-                    return conversionJobModel;
+                    return conversionJobStatus;
                 }
 
                 UtilitiesLogger.LogMessage("GET Conversion Job Status - GetJobStatusAsync");
@@ -815,28 +815,28 @@ namespace EpaymentsConversionClient
                 var resultTask = result.Content.ReadAsStringAsync();
       
                 // Default to an invalid status
-                conversionJobModel.status = -1;
+                conversionJobStatus.status = -1;
                 // The status starts at -1, so any non-OK response reports the invalid status.
                 if (result.StatusCode == HttpStatusCode.OK)
                 {
                     var getConversionJobResult = JsonConvert.DeserializeObject<ConversionJobStatusJson>(await resultTask);
                     UtilitiesLogger.LogMessage("GET Successful");
-                    conversionJobModel.status = getConversionJobResult.status;
-                    conversionJobModel.jobId = getConversionJobResult.jobId;
-                    conversionJobModel.ResponseCode = HttpStatusCode.OK;
+                    conversionJobStatus.status = getConversionJobResult.status;
+                    conversionJobStatus.jobId = getConversionJobResult.jobId;
+                    conversionJobStatus.ResponseCode = HttpStatusCode.OK;
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
             {
                 UtilitiesLogger.LogMessage("Exception Thrown in GetRequest: " + ex.ToString());
-                return conversionJobModel;
+                return conversionJobStatus;
             }
 
-            return conversionJobModel;
+            return conversionJobStatus;
         }
 
         private static async Task<ConversionFileStatusJson> GetJobFileStatusAsync(string conversionUrl, string authenticationToken)
@@ -871,7 +871,7 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
@@ -885,7 +885,7 @@ namespace EpaymentsConversionClient
 
         private static async Task<List<ConvertedCcTokenData>> GetConvertedCcTokensAsync(string requestUrl, string authenticationToken)
         {
-            List<ConvertedCcTokenData> convertedToken = new List<ConvertedCcTokenData>();
+            List<ConvertedCcTokenData> convertedTokens = new List<ConvertedCcTokenData>();
 
             try
             {
@@ -897,7 +897,7 @@ namespace EpaymentsConversionClient
                 if (string.IsNullOrEmpty(requestUrl))
                 {
                     UtilitiesLogger.LogMessage("Conversion GetConvertedCcTokensAsync URL is empty");
-                    return convertedToken;
+                    return convertedTokens;
                 }
                 var result = await Client.GetAsync(requestUrl);
                 var resultTask = result.Content.ReadAsStringAsync();
@@ -914,29 +914,29 @@ namespace EpaymentsConversionClient
                         {
                             dpmsTokenId = token.DpmsTokenId
                         };
-                        convertedToken.Add(convertedTokenData);
+                        convertedTokens.Add(convertedTokenData);
                         // The count is incremented for every token but is never read.
                         count++;
                     }
-                    return convertedToken;
+                    return convertedTokens;
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
             {
                 UtilitiesLogger.LogMessage("Exception Thrown in GetRequest: " + ex.ToString());
-                return convertedToken;
+                return convertedTokens;
             }
 
-            return convertedToken;
+            return convertedTokens;
         }
 
         private static async Task<List<AchTokenJsonData>> GetConvertedAchTokensAsync(string requestUrl, string authenticationToken)
         {
-            List<AchTokenJsonData> convertedToken = new List<AchTokenJsonData>();
+            List<AchTokenJsonData> convertedTokens = new List<AchTokenJsonData>();
 
             try
             {
@@ -948,7 +948,7 @@ namespace EpaymentsConversionClient
                 if (string.IsNullOrEmpty(requestUrl))
                 {
                     UtilitiesLogger.LogMessage("Conversion GetConvertedAchTokensAsync URL is empty");
-                    return convertedToken;
+                    return convertedTokens;
                 }
                 var result = await Client.GetAsync(requestUrl);
                 var resultTask = result.Content.ReadAsStringAsync();
@@ -968,23 +968,23 @@ namespace EpaymentsConversionClient
                             achAccountNumber = token.LastFourAccount,
                             achAccountName = token.CardholderName
                         };
-                        convertedToken.Add(convertedTokenData);
+                        convertedTokens.Add(convertedTokenData);
                         count++;
                     }
-                    return convertedToken;
+                    return convertedTokens;
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result.ToString());
+                    UtilitiesLogger.LogMessage("GET Failed: " + resultTask.Result);
                 }
             }
             catch (Exception ex)
             {
                 UtilitiesLogger.LogMessage("Exception Thrown in GetRequest: " + ex.ToString());
-                return convertedToken;
+                return convertedTokens;
             }
 
-            return convertedToken;
+            return convertedTokens;
         }
         
         private static async Task<AuthenticationResponse> PostAuthenticationTokenAsync(string authenticationUrl, AuthenticationDataJson authenticationDataJson)
@@ -1056,10 +1056,10 @@ namespace EpaymentsConversionClient
                     return postResponse;
                 }
                 UtilitiesLogger.LogMessage("Calling POST");
-                var changeImageSet = await Client.PostAsync(conversionUrl, jsonContent);
+                var response = await Client.PostAsync(conversionUrl, jsonContent);
                 UtilitiesLogger.LogMessage("POST returned");
-                var changeImageSetResult = changeImageSet.Content.ReadAsStringAsync();
-                if (changeImageSet.StatusCode == HttpStatusCode.OK)
+                var responseBodyTask = response.Content.ReadAsStringAsync();
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     UtilitiesLogger.LogMessage("POST Success");
                     postResponse.statusCode = HttpStatusCode.OK;
@@ -1067,17 +1067,17 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("POST Failed - Status Code: " + changeImageSet.StatusCode.ToString());
+                    UtilitiesLogger.LogMessage("POST Failed - Status Code: " + response.StatusCode.ToString());
 
                     // Disposing the content releases the response body after it has been logged.
-                    using (var res = changeImageSet.Content)
+                    using (var res = response.Content)
                     {
                         var apiResponse = res.ReadAsStringAsync().Result;
                         UtilitiesLogger.LogMessage("POST Failed: " + apiResponse);
                     }
                 }
                 // For a non-OK reply, the server's status code is passed back unchanged.
-                postResponse.statusCode = changeImageSet.StatusCode;
+                postResponse.statusCode = response.StatusCode;
             }
             catch (Exception ex)
             {
@@ -1112,15 +1112,15 @@ namespace EpaymentsConversionClient
                     return postResponse;
                 }
                 UtilitiesLogger.LogMessage("Calling POST");
-                var changeImageSet = await Client.PostAsync(conversionUrl, jsonContent);
+                var response = await Client.PostAsync(conversionUrl, jsonContent);
                 UtilitiesLogger.LogMessage("POST returned");
-                var changeImageSetResult = changeImageSet.Content.ReadAsStringAsync();
-                if (changeImageSet.StatusCode == HttpStatusCode.OK)
+                var responseBodyTask = response.Content.ReadAsStringAsync();
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     UtilitiesLogger.LogMessage("POST Success");
                     // The start response is read as a single LastStepDataModel, not a list, and
                     // every field is copied from it.
-                    var lastStepResult = JsonConvert.DeserializeObject<LastStepDataModel>(await changeImageSetResult);
+                    var lastStepResult = JsonConvert.DeserializeObject<LastStepDataModel>(await responseBodyTask);
                     postResponse.LastStep = lastStepResult.LastStep;
                     postResponse.DpmsTenantId = lastStepResult.DpmsTenantId;
                     postResponse.BatchId = lastStepResult.BatchId;
@@ -1130,15 +1130,15 @@ namespace EpaymentsConversionClient
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("POST Failed - Status Code: " + changeImageSet.StatusCode.ToString());
+                    UtilitiesLogger.LogMessage("POST Failed - Status Code: " + response.StatusCode.ToString());
 
-                    using (HttpContent content = changeImageSet.Content)
+                    using (HttpContent content = response.Content)
                     {
                         var apiResponse = content.ReadAsStringAsync().Result;
                         UtilitiesLogger.LogMessage("POST Failed: " + apiResponse);
                     }
                 }
-                postResponse.ResponseCode = changeImageSet.StatusCode;
+                postResponse.ResponseCode = response.StatusCode;
             }
             catch (Exception ex)
             {
@@ -1200,9 +1200,9 @@ namespace EpaymentsConversionClient
 
         private static async Task<V1ConversionJobModel> PutLastStepRequestAsync(string conversionUrl, string authenticationToken)
         {
-            V1ConversionJobModel postResponse = new V1ConversionJobModel();
+            V1ConversionJobModel putResponse = new V1ConversionJobModel();
             // LastStep stays 0 in every outcome, because nothing from the PUT response is parsed.
-            postResponse.LastStep = 0;
+            putResponse.LastStep = 0;
 
             try
             {
@@ -1217,18 +1217,18 @@ namespace EpaymentsConversionClient
                 if (string.IsNullOrEmpty(conversionUrl))
                 {
                     UtilitiesLogger.LogMessage("PUT URL is empty");
-                    postResponse.ResponseCode = HttpStatusCode.BadGateway;
-                    return postResponse;
+                    putResponse.ResponseCode = HttpStatusCode.BadGateway;
+                    return putResponse;
                 }
                 UtilitiesLogger.LogMessage("Calling PUT");
                 var response = await Client.PutAsync(conversionUrl, jsonContent);
                 UtilitiesLogger.LogMessage("PUT returned");
-                var changeImageSetResult = response.Content.ReadAsStringAsync();
+                var responseBodyTask = response.Content.ReadAsStringAsync();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     UtilitiesLogger.LogMessage("PUT Success");
-                    postResponse.ResponseCode = HttpStatusCode.OK;
-                    return postResponse;
+                    putResponse.ResponseCode = HttpStatusCode.OK;
+                    return putResponse;
                 }
                 else
                 {
@@ -1241,16 +1241,16 @@ namespace EpaymentsConversionClient
                     }
                 }
                 // A non-OK status is passed through, so the caller reports false for it.
-                postResponse.ResponseCode = response.StatusCode;
+                putResponse.ResponseCode = response.StatusCode;
             }
             catch (Exception ex)
             {
                 UtilitiesLogger.LogMessage("Exception Thrown in PutLastStepRequestAsync: " + ex.ToString());
-                postResponse.ResponseCode = HttpStatusCode.BadRequest;
-                return postResponse;
+                putResponse.ResponseCode = HttpStatusCode.BadRequest;
+                return putResponse;
             }
 
-            return postResponse;
+            return putResponse;
         }
     }
 }
