@@ -28,7 +28,7 @@ namespace EpaymentsBELSAZOConversionUtilites
         /// Static, so tokens added through any instance in the process go into one batch. It lives
         /// until TransmitBatchToService clears it.
         /// </summary>
-        private static List<TokenStructComModel> conversionTokensJson;
+        private static List<TokenStructComModel> conversionTokens;
         #endregion
 
         #region API definition
@@ -50,9 +50,9 @@ namespace EpaymentsBELSAZOConversionUtilites
             int result;
             try
             {
-                if (conversionTokensJson == null)
+                if (conversionTokens == null)
                 {
-                    conversionTokensJson = new List<TokenStructComModel>();
+                    conversionTokens = new List<TokenStructComModel>();
                 }
 
                 var ach = new TokenStructComModel
@@ -68,7 +68,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                     BankAccountType = achTokenInfo[8]
                 };
 
-                conversionTokensJson.Add(ach);
+                conversionTokens.Add(ach);
 
                 result = SUCCESS;
             }
@@ -94,9 +94,9 @@ namespace EpaymentsBELSAZOConversionUtilites
             int result;
             try
             {
-                if (conversionTokensJson == null)
+                if (conversionTokens == null)
                 {
-                    conversionTokensJson = new List<TokenStructComModel>();
+                    conversionTokens = new List<TokenStructComModel>();
                 }
 
                 var cc = new TokenStructComModel
@@ -112,7 +112,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                     BankAccountType = ccTokenInfo[8]
                 };
 
-                conversionTokensJson.Add(cc);
+                conversionTokens.Add(cc);
 
                 result = SUCCESS;
             }
@@ -142,14 +142,14 @@ namespace EpaymentsBELSAZOConversionUtilites
             {
                 var conversionServiceCommunicator = new EpaymentServiceCommunicator();
                 // Nothing to send, so no request is made.
-                if (conversionTokensJson == null || conversionTokensJson.Count == 0)
+                if (conversionTokens == null || conversionTokens.Count == 0)
                 {
                     UtilitiesLogger.LogMessage("TransmitBatchToService - no tokens to transmit");
                     return FAILURE;
                 }
                 else
                 {
-                    UtilitiesLogger.LogMessage("CC TOKEN COUNT: " + conversionTokensJson.Count);
+                    UtilitiesLogger.LogMessage("CC TOKEN COUNT: " + conversionTokens.Count);
                 }
 
                 if (string.IsNullOrEmpty(strAuthenticationToken))
@@ -157,7 +157,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                     UtilitiesLogger.LogMessage("AddCreditCardTokens - Authentication Token is Empty");
                     // Cleared on failure too, so the caller has to add the tokens again before
                     // retrying.
-                    conversionTokensJson.Clear();
+                    conversionTokens.Clear();
                     return FAILURE;
                 }
 
@@ -166,10 +166,10 @@ namespace EpaymentsBELSAZOConversionUtilites
                 if (blobUploadUrlModelTask == null || blobUploadUrlModelTask.Result.ResponseCode != System.Net.HttpStatusCode.OK)
                 {
                     UtilitiesLogger.LogMessage("GetBlobUploadUrl Failed");
-                    conversionTokensJson.Clear();
+                    conversionTokens.Clear();
                     return FAILURE;
                 }
-                var strTokenJson = ConversionUtilities.BuildTokensJson(conversionTokensJson);
+                var strTokenJson = ConversionUtilities.BuildTokensJson(conversionTokens);
                 var wasTokensUploadSuccessful = conversionServiceCommunicator.PutBlobFileAsync(strTokenJson, blobUploadUrlModelTask.Result.FileUploadUrl).Result;
 
                 if (wasTokensUploadSuccessful)
@@ -200,7 +200,7 @@ namespace EpaymentsBELSAZOConversionUtilites
 
             // Reached after success, failure or a logging exception, so a batch is sent at most
             // once.
-            conversionTokensJson.Clear();
+            conversionTokens.Clear();
             return result;
         }
         /// <summary>
@@ -333,7 +333,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                 }
 
                 var conversionServiceCommunicator = new EpaymentServiceCommunicator();
-                tenantJobId = conversionServiceCommunicator.GetConversionJobIdAsync(strDpmsTenantId, strAuthenticationToken).Result.ToString();
+                tenantJobId = conversionServiceCommunicator.GetConversionJobIdAsync(strDpmsTenantId, strAuthenticationToken).Result;
             }
             catch (LoggingPermissionsException ex)
             {
@@ -379,8 +379,7 @@ namespace EpaymentsBELSAZOConversionUtilites
                         // failure wording.
                         if (conversionBatchId == Guid.Empty)
                         {
-                            string str = "SetConversionLastStep - PutConversionLastStep failed, Step: " + nLastStep;
-                            UtilitiesLogger.LogMessage(str);
+                            UtilitiesLogger.LogMessage("SetConversionLastStep - PutConversionLastStep failed, Step: " + nLastStep);
                             return FAILURE;
                         }
                         if (nLastStep == 0)
@@ -393,13 +392,12 @@ namespace EpaymentsBELSAZOConversionUtilites
                 // Zero or negative steps that didn't return above fall through to FAILURE.
                 if (nLastStep > 0)
                 {
-                    var bIsLastStep = conversionServiceCommunicator.PutConversionLastStepAsync(strDpmsTenantId, nLastStep, strAuthenticationToken, isV1Conversion).Result;
-                    if (bIsLastStep)
+                    var wasLastStepSet = conversionServiceCommunicator.PutConversionLastStepAsync(strDpmsTenantId, nLastStep, strAuthenticationToken, isV1Conversion).Result;
+                    if (wasLastStepSet)
                         return SUCCESS;
                     else
                     {
-                        string str = "SetConversionLastStep - PutConversionLastStep failed, Step: " + nLastStep;
-                        UtilitiesLogger.LogMessage(str);
+                        UtilitiesLogger.LogMessage("SetConversionLastStep - PutConversionLastStep failed, Step: " + nLastStep);
                     }
                 }
 
@@ -488,8 +486,8 @@ namespace EpaymentsBELSAZOConversionUtilites
 
                     foreach (var cc in ccTokensList)
                     {
-                        var tempFilterId = new Guid();
-                        if (!Guid.TryParse(cc.dpmsTokenId, out tempFilterId))
+                        var parsedTokenId = new Guid();
+                        if (!Guid.TryParse(cc.dpmsTokenId, out parsedTokenId))
                         {
                             // Only linkedTransId is set on each entry.
                             tokenArray[i] = new ConvertedCcTokensStruct();
