@@ -72,11 +72,11 @@ namespace EpaymentsConversionClient
             if (tokensData[0].AccountType.CompareTo(CC) == 0)
             {
                 var ccTokensJsonList = new CcTokensListJsonData();
-                var ccTokenJsonList = new List<CcTokenJsonData>();
+                var ccTokenList = new List<CcTokenJsonData>();
 
                 foreach (var token in tokensData)
                 {
-                    var ccTokens = new CcTokenJsonData
+                    var ccToken = new CcTokenJsonData
                     {
                         cardHolderName = token.AccountHolderName,
                         expirationDate = token.ExpirationDate,
@@ -88,20 +88,20 @@ namespace EpaymentsConversionClient
                         tokenId = ""
                     };
 
-                    ccTokenJsonList.Add(ccTokens);
+                    ccTokenList.Add(ccToken);
                 }
 
-                ccTokensJsonList.tokens = ccTokenJsonList;
+                ccTokensJsonList.tokens = ccTokenList;
                 jsonString = JsonConvert.SerializeObject(ccTokensJsonList);
             }
             else
             {
                 var achTokensJsonList = new AchTokensListJsonData();
-                var achTokenJsonList = new List<AchTokenJsonData>();
+                var achTokenList = new List<AchTokenJsonData>();
 
                 foreach (var token in tokensData)
                 {
-                    var achTokens = new AchTokenJsonData
+                    var achToken = new AchTokenJsonData
                     {
                         achAccountName = token.AccountHolderName,
                         achAccountNumber = token.AcountNumber,
@@ -114,10 +114,10 @@ namespace EpaymentsConversionClient
                         tokenId = ""
                     };
 
-                    achTokenJsonList.Add(achTokens);
+                    achTokenList.Add(achToken);
                 }
 
-                achTokensJsonList.tokens = achTokenJsonList;
+                achTokensJsonList.tokens = achTokenList;
                 jsonString = JsonConvert.SerializeObject(achTokensJsonList);
             }
 
@@ -147,16 +147,16 @@ namespace EpaymentsConversionClient
         /// Builds Create Merchant Json
         /// </summary>
         /// <param name="strDpmsTenantId"></param>
-        /// <param name="strJobId"></param>
+        /// <param name="jobId"></param>
         /// <returns></returns>
-        public static string BuildCreateMerchantJson(string strDpmsTenantId, Guid strJobId)
+        public static string BuildCreateMerchantJson(string strDpmsTenantId, Guid jobId)
         {
             // BatchId is always 1 here, whatever batches were transmitted.
             var createMerchantJson = new CreateMerchantJson
             {
                 DpmsTenantId = strDpmsTenantId,
                 BatchId = 1,
-                JobId = strJobId
+                JobId = jobId
             };
 
             return JsonConvert.SerializeObject(createMerchantJson);
