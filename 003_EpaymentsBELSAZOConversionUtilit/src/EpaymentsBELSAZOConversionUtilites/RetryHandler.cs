@@ -18,15 +18,15 @@ namespace EpaymentsBELSAZOConversionUtilites
         protected async override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             // this will read the number of retries from the App.Config
-            var MaxRetries = ConversionUtilities.GetMaxNumberOfRetries();
-            UtilitiesLogger.LogMessage("Number of Retries: " + MaxRetries.ToString());
+            var maxRetries = ConversionUtilities.GetMaxNumberOfRetries();
+            UtilitiesLogger.LogMessage("Number of Retries: " + maxRetries.ToString());
             // this will keep the response message that is returned from the server
             HttpResponseMessage response = null;
             try
             {
-                // If MaxRetries is zero or less, the loop never runs and null is returned to the
+                // If maxRetries is zero or less, the loop never runs and null is returned to the
                 // caller.
-                for (int i = 0; i < MaxRetries; i++)
+                for (int i = 0; i < maxRetries; i++)
                 {
                     response?.Dispose();
                     response = await base.SendAsync(request, cancellationToken);

@@ -58,19 +58,19 @@ namespace EpaymentsBELSAZOConversionUtilites
                     }
                 }
             }
-            catch (IOException ioEx)
+            catch (IOException)
             { 
                 throw new LoggingPermissionsException($"The conversion utility is unable to write to the log file.\n" +
                                                       $"The conversion will stop.  Please contact Support for assistance.\n" +
                                                       $"File Location: {LogFilePath}");
             }
-            catch (UnauthorizedAccessException unAEx)
+            catch (UnauthorizedAccessException)
             {
                 throw new LoggingPermissionsException($"The conversion utility is unable to write to the log file.\n" +
                                                       $"The conversion will stop.  Please contact Support for assistance.\n" +
                                                       $"File Location: {LogFilePath}");
             }
-            catch (SystemException sysEx)
+            catch (SystemException)
             { 
                 throw new LoggingPermissionsException($"The conversion utility is unable to write to the log file.\n" +
                                                       $"The conversion will stop.  Please contact Support for assistance.\n" +

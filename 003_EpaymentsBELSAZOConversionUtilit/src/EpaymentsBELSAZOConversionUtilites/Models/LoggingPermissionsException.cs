@@ -8,7 +8,7 @@ namespace EpaymentsBELSAZOConversionUtilites.Models
     public class LoggingPermissionsException : Exception
     {
         public LoggingPermissionsException() { }
-        public LoggingPermissionsException(string s) : base(s) { }
+        public LoggingPermissionsException(string message) : base(message) { }
         /// <summary>
         /// Keeps the underlying failure as InnerException.
         /// </summary>
