@@ -79,10 +79,10 @@ namespace EPaymentsBELSAZOClient
  
             var filename = args.Name.Split(',')[0] + ".dll";
 
-            if (_loadedAssemblies.TryGetValue(filename, out Assembly assemblyFromMemory))
+            if (_loadedAssemblies.TryGetValue(filename, out Assembly loadedAssembly))
             {
                 logger.Info($"Returning previously loaded assembly {filename}");
-                return assemblyFromMemory;
+                return loadedAssembly;
             }
                 
             var fullPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), filename);
@@ -91,10 +91,10 @@ namespace EPaymentsBELSAZOClient
             if (System.IO.File.Exists(fullPath))
             {
                 logger.Info("Loading " + fullPath);
-                assemblyFromMemory = Assembly.LoadFrom(fullPath);
+                loadedAssembly = Assembly.LoadFrom(fullPath);
                 // When two threads resolve the same name at once, GetOrAdd hands both the first
                 // assembly stored. This keeps one instance per file name.
-                return _loadedAssemblies.GetOrAdd(filename, assemblyFromMemory);
+                return _loadedAssemblies.GetOrAdd(filename, loadedAssembly);
             }
             else
             {
@@ -127,11 +127,11 @@ namespace EPaymentsBELSAZOClient
                 // OpenExeConfiguration is given this assembly's path.
                 log4net.Config.XmlConfigurator.Configure(new FileInfo(config.FilePath));
                 #region Dynamically set the log file location
-                var registryKeyNames = ((AppSettingsSection)config.GetSection("appSettings")).Settings;
+                var appSettings = ((AppSettingsSection)config.GetSection("appSettings")).Settings;
                 // The appSettings entry "registryKey" names a subkey under HKEY_CURRENT_USER. If
                 // the entry is missing, the resulting exception is swallowed by the catch blocks
                 // below.
-                var registryKey = registryKeyNames["registryKey"].Value;
+                var registryKey = appSettings["registryKey"].Value;
                 var key = Registry.CurrentUser.OpenSubKey(registryKey);
                 if (key != null)
                 {
@@ -500,12 +500,12 @@ namespace EPaymentsBELSAZOClient
             // The region decides how the receipt is reprinted, so the transaction's merchant
             // region is fetched first. An empty country code is treated as an error and shown to
             // the user.
-            TransactionMerchantRegion merchantTransaction;
+            TransactionMerchantRegion merchantRegion;
             var webClient = PaymentsWebClient.CreateInstance();
             try
             {
-                merchantTransaction = webClient.GetTransactionMerchantRegion(DpmsTenantId, dpmsTransactionId);
-                if (string.IsNullOrEmpty(merchantTransaction.CountryCode))
+                merchantRegion = webClient.GetTransactionMerchantRegion(DpmsTenantId, dpmsTransactionId);
+                if (string.IsNullOrEmpty(merchantRegion.CountryCode))
                 {
                     throw new Exception("Unable to get region for given transaction");
                 }
@@ -529,18 +529,18 @@ namespace EPaymentsBELSAZOClient
                 return (int)Result.Failure;
             }
 
-            logger.Debug($"Found transaction {dpmsTransactionId} with region {merchantTransaction.CountryCode}");
+            logger.Debug($"Found transaction {dpmsTransactionId} with region {merchantRegion.CountryCode}");
             // GB receipts are reprinted on the card device. CA receipts always prompt first, with
             // "Please Select" as the description. Every other region prints a PDF without a
             // prompt, because a null description skips the prompt.
-            switch (merchantTransaction.CountryCode)
+            switch (merchantRegion.CountryCode)
             {
                 case nameof(Region.GB):
                     return ReprintReceiptOnDevice(dpmsTransactionId);
                 case nameof(Region.CA):
-                    return PrintPDFReceipt(dpmsTransactionId, "Please Select", merchantTransaction.CountryCode);
+                    return PrintPDFReceipt(dpmsTransactionId, "Please Select", merchantRegion.CountryCode);
                 default:
-                    return PrintPDFReceipt(dpmsTransactionId, null, merchantTransaction.CountryCode);
+                    return PrintPDFReceipt(dpmsTransactionId, null, merchantRegion.CountryCode);
             }
         }
 
@@ -1167,7 +1167,7 @@ namespace EPaymentsBELSAZOClient
             vendor = null;
             try
             {
-                var ccCapture_ = new CaptureCC
+                var captureCc = new CaptureCC
                 {
                     DpmsMerchantId = Convert.ToInt32(dpmsMerchantId),
                     DpmsGuarantorId = dpmsGuarantorId,
@@ -1178,7 +1178,7 @@ namespace EPaymentsBELSAZOClient
                     CardholderName = DefaultCardholderName
                 };
                 var ccCapture = new CaptureCCView();
-                using (var vm = new CaptureCCViewModel(ccCapture_))
+                using (var vm = new CaptureCCViewModel(captureCc))
                 {
                     vm.FinishedEvent += (sender, e) => ccCapture.Close();
                     ccCapture.Closing += WindowClosingHandler;
