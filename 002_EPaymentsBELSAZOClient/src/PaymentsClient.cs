@@ -1053,7 +1053,7 @@ namespace EPaymentsBELSAZOClient
                 // through the PaymentPlanError event, which only logs them.
                 var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.PaymentPlanCC);
 
-                paymentPlan.PaymentPlanError += PaymentPlanCC_PaymentPlanError;
+                paymentPlan.PaymentPlanError += PaymentPlan_PaymentPlanError;
                 paymentPlan.PerformCharge();
 
                 result = paymentPlan.TransactionStatus;
@@ -1080,7 +1080,7 @@ namespace EPaymentsBELSAZOClient
         /// This handler is shared by the card and ACH plans. It only logs, and the plan's
         /// TransactionStatus decides the result.
         /// </summary>
-        private void PaymentPlanCC_PaymentPlanError(object sender, EventArgs e)
+        private void PaymentPlan_PaymentPlanError(object sender, EventArgs e)
         {
             logger.Error((e as PaymentPlanErrorEventArgs).Message);
         }
@@ -1125,7 +1125,7 @@ namespace EPaymentsBELSAZOClient
                     CardholderPostalCode = DefaultCardholderPostalCode
                 };
                 var paymentPlan = new PaymentPlan(paymentPlanData, TransactionType.PaymentPlanACH);
-                paymentPlan.PaymentPlanError += PaymentPlanCC_PaymentPlanError;
+                paymentPlan.PaymentPlanError += PaymentPlan_PaymentPlanError;
                 paymentPlan.PerformCharge();
 
                 result = paymentPlan.TransactionStatus;
@@ -1823,7 +1823,7 @@ namespace EPaymentsBELSAZOClient
                 // printing.
                 if (vm.IsCanceled)
                 {
-                    return new Tuple<Result, string>(Result.Cancel, vm.Language); ;
+                    return new Tuple<Result, string>(Result.Cancel, vm.Language);
                 }
                 language = vm.Language;
             }
@@ -1945,7 +1945,7 @@ namespace EPaymentsBELSAZOClient
 
 
         // Get charge amount from dpms transaction details.
-        private Charge GetChargeDataAsync(string dpmsTransactionId)
+        private Charge GetChargeData(string dpmsTransactionId)
         {
             const int amountMultiplier = 100;
 
