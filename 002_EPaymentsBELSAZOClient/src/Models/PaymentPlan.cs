@@ -52,7 +52,7 @@ namespace EPaymentsBELSAZOClient.Models
                     GuarantorName = _paymentPlanData.GuarantorName,
                     DpmsGuarantorId = _paymentPlanData.DpmsGuarantorId,
                     DpmsTenantId = PaymentsClient.DpmsTenantId,
-                    DpmsMerchantId = Convert.ToInt32(_paymentPlanData.DpmsMerchantId),
+                    DpmsMerchantId = _paymentPlanData.DpmsMerchantId,
                     OriginalDpmsTransactionId = "",
                     DpmsTokenId = _paymentPlanData.DpmsTokenId,
                     PatientName = _paymentPlanData.PatientName,
@@ -153,11 +153,11 @@ namespace EPaymentsBELSAZOClient.Models
             _paymentPlanData.ActualAmountCharged = 0;
             PaymentPlanError?.Invoke(this, new PaymentPlanErrorEventArgs(message));
         }
-        public void ProcessWebErrorResponse(System.Net.WebException ex)
+        public void ProcessWebErrorResponse(WebException ex)
         {
             string exceptionMessage = "A web exception occurred processing a Payment Plan";
             TransactionStatus = -6;
-            if (ex.Status == System.Net.WebExceptionStatus.ProtocolError)
+            if (ex.Status == WebExceptionStatus.ProtocolError)
             {
                 HttpWebResponse response = ex.Response as HttpWebResponse;
                 if (response != null)
@@ -181,7 +181,7 @@ namespace EPaymentsBELSAZOClient.Models
 
                 await Task.Run(() =>
                 {
-                    PostTransactionResult result = _webClient.PostTransaction<PostTransactionResult>(request);
+                    _webClient.PostTransaction<PostTransactionResult>(request);
                 });
             }
             catch (WebException ex)
