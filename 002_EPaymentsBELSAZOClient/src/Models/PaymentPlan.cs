@@ -3,6 +3,7 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using EPaymentsBELSAZOClient.Utilities;
+using EPaymentsBELSAZOClient.Native.Data;
 using EPayments.WebAPI.Contracts;
 
 namespace EPaymentsBELSAZOClient.Models
@@ -17,7 +18,7 @@ namespace EPaymentsBELSAZOClient.Models
 
         private PaymentsWebClient _webClient = PaymentsWebClient.CreateInstance();
 
-        public int TransactionStatus { get; set; } = -1;
+        public int TransactionStatus { get; set; } = (int)Result.Failure;
 
         public PaymentPlan(PaymentPlanData model, TransactionType transactionType)
         {
@@ -84,7 +85,7 @@ namespace EPaymentsBELSAZOClient.Models
                 if (!isValidId)
                 {
                     string message = "Duplicate DPMS Transaction Id. Cannot Process Payment Plan.";
-                    TransactionStatus = -2;
+                    TransactionStatus = WebUtils.NativeExitStatus.NoTransaction;
                     OnPaymentPlanError(message);
                     return;
                 }
@@ -127,7 +128,7 @@ namespace EPaymentsBELSAZOClient.Models
                     }
                     else
                     {
-                        TransactionStatus = 0;
+                        TransactionStatus = (int)Result.Success;
                     }
                 }
             }
