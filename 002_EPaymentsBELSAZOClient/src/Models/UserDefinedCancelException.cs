@@ -4,7 +4,7 @@ namespace EPaymentsBELSAZOClient.Models
 {
     public class UserDefinedCancelException : Exception
     {
-        public UserDefinedCancelException(string s) : base(s)
+        public UserDefinedCancelException(string message) : base(message)
         {
         }
     }

@@ -20,7 +20,6 @@ namespace EPaymentsBELSAZOClient.Native.Data
 
         public string WebErrorResponseMessage(WebException ex)
         {
-            string responseText;
             if (ex.Status == WebExceptionStatus.ProtocolError)
             {
                 HttpWebResponse response = ex.Response as HttpWebResponse;
@@ -46,8 +45,7 @@ namespace EPaymentsBELSAZOClient.Native.Data
                 }
             }
 
-            responseText = ex.Message;
-            return responseText;
+            return ex.Message;
         }
 
         public int GetNativeStatusFromWebErrorResponse(WebException ex)
