@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace EPaymentsBELSAZOClient
 {
     public class MultiMerchantData
@@ -88,15 +90,15 @@ namespace EPaymentsBELSAZOClient
             int nativeStatusCode = -6;
             switch (webStatusCode)
             {
-                case 409: nativeStatusCode = -4; break;
-                case 401: nativeStatusCode = -5; break;
-                case 410: nativeStatusCode = -3; break;
+                case (int)HttpStatusCode.Conflict: nativeStatusCode = -4; break;
+                case (int)HttpStatusCode.Unauthorized: nativeStatusCode = -5; break;
+                case (int)HttpStatusCode.Gone: nativeStatusCode = -3; break;
                 // 400, 403, 404 and 406 all collapse to -2, so callers cannot tell them apart from
                 // the native code.
-                case 400:
-                case 403:
-                case 404:
-                case 406: nativeStatusCode = -2; break;
+                case (int)HttpStatusCode.BadRequest:
+                case (int)HttpStatusCode.Forbidden:
+                case (int)HttpStatusCode.NotFound:
+                case (int)HttpStatusCode.NotAcceptable: nativeStatusCode = -2; break;
             }
             return nativeStatusCode;
         }
