@@ -84,7 +84,7 @@ namespace EPaymentsBELSAZOClient
         /// Maps a web status code to a native one; any code not listed, including success codes
         /// such as 200, yields -6.
         /// </summary>
-        public static int convertWebStatusCodeToNativeStatusCode(int webStatusCode)
+        public static int ConvertWebStatusCodeToNativeStatusCode(int webStatusCode)
         {
             // Fallback for every code the switch does not name.
             int nativeStatusCode = -6;

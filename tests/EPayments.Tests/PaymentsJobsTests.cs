@@ -355,7 +355,7 @@ namespace EPayments.Tests
         [InlineData(500, -6)]
         public void NativeAPIUtils_MapsAWebStatusToANativeStatus(int webStatus, int nativeStatus)
         {
-            Assert.Equal(nativeStatus, NativeAPIUtils.convertWebStatusCodeToNativeStatusCode(webStatus));
+            Assert.Equal(nativeStatus, NativeAPIUtils.ConvertWebStatusCodeToNativeStatusCode(webStatus));
         }
 
         [Theory]

@@ -163,7 +163,7 @@ namespace EPaymentsBELSAZOClient.Models
                 HttpWebResponse response = ex.Response as HttpWebResponse;
                 if (response != null)
                 {
-                    TransactionStatus = NativeAPIUtils.convertWebStatusCodeToNativeStatusCode((int)response.StatusCode);
+                    TransactionStatus = NativeAPIUtils.ConvertWebStatusCodeToNativeStatusCode((int)response.StatusCode);
                     exceptionMessage = response.StatusDescription;
                 }
             }

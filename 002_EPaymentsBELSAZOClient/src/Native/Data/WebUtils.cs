@@ -56,7 +56,7 @@ namespace EPaymentsBELSAZOClient.Native.Data
                 HttpWebResponse response = ex.Response as HttpWebResponse;
                 if (response != null)
                 {
-                    nativeStatusCode = NativeAPIUtils.convertWebStatusCodeToNativeStatusCode((int)response.StatusCode);
+                    nativeStatusCode = NativeAPIUtils.ConvertWebStatusCodeToNativeStatusCode((int)response.StatusCode);
                 }
             }
             return nativeStatusCode;
