@@ -87,7 +87,7 @@ namespace EPaymentsBELSAZOClient
                     Username = PaymentsClient.UserName,
                     Password = PaymentsClient.Password
                 }, _instance.AuthenticationAddress);
-                var response = authenticationTokenClient.PostSecurityAcccessRequest();
+                var response = authenticationTokenClient.PostSecurityAccessRequest();
                 // A null response leaves the current token unchanged, so a failed sign-in does not
                 // erase a token that still works.
                 if (response != null)
@@ -110,7 +110,7 @@ namespace EPaymentsBELSAZOClient
                 Username = PaymentsClient.UserName,
                 Password = PaymentsClient.Password
             }, authenticationAddress);
-            var response = await authenticationTokenClient.PostSecurityAcccessRequestAsync();
+            var response = await authenticationTokenClient.PostSecurityAccessRequestAsync();
             if (response != null)
             {
                 SecurityAccessToken = response.Token;

@@ -35,7 +35,7 @@ namespace EPayments.Tests
             File.WriteAllText(path, "{\"ToolkitVersionResult\":{\"VersionNumber\":\"0.9.0.0\"}}");
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddHours(-7));
             PaymentsWebClient.CreateInstance().SecurityAccessToken = new AuthenticationTokenClient(new AuthenticationRequestModel
-                { Username = StandInFixture.User, Password = StandInFixture.Password }, StandInFixture.Prefix).PostSecurityAcccessRequest().Token;
+                { Username = StandInFixture.User, Password = StandInFixture.Password }, StandInFixture.Prefix).PostSecurityAccessRequest().Token;
             var viewModel = new ToolkitViewModel();
 
             Assert.Equal("0.9.0.0", viewModel.GetToolkitVersion("T1", 1, 1001).VersionNumber);

@@ -25,7 +25,7 @@ namespace EPayments.Tests
         {
             var web = PaymentsWebClient.CreateInstance();
             web.SecurityAccessToken = new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = StandInFixture.Password },
-                web.AuthenticationAddress).PostSecurityAcccessRequest().Token;
+                web.AuthenticationAddress).PostSecurityAccessRequest().Token;
             return new CustomerOnboardingSettingsViewModel(null, new DelegateCommand(p => popup = p), new DelegateCommand(p => popup = null),
                 locations, merchants, new List<DeviceResult>(), defaultRegionId, ref web);
         }

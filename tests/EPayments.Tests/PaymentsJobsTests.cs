@@ -38,7 +38,7 @@ namespace EPayments.Tests
         private AuthenticationResponseModel SignIn(string password)
         {
             return new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = password },
-                web.AuthenticationAddress).PostSecurityAcccessRequest();
+                web.AuthenticationAddress).PostSecurityAccessRequest();
         }
 
         private static string Id() => Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -403,7 +403,7 @@ namespace EPayments.Tests
             {
                 SignIns++;
                 SecurityAccessToken = Refused ? "refused" : new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = StandInFixture.Password },
-                    StandInFixture.Prefix).PostSecurityAcccessRequest().Token;
+                    StandInFixture.Prefix).PostSecurityAccessRequest().Token;
             }
 
             public override Task AuthenticateTask() => Task.Run(Authenticate);

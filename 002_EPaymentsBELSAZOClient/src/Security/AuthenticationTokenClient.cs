@@ -15,7 +15,7 @@ namespace EPaymentsBELSAZOClient.Security
             BaseAddress = baseAddress;
         }
 
-        public AuthenticationResponseModel PostSecurityAcccessRequest()
+        public AuthenticationResponseModel PostSecurityAccessRequest()
         {
             string requestContentPayload = JsonConvert.SerializeObject(PostPayload);
 
@@ -28,7 +28,7 @@ namespace EPaymentsBELSAZOClient.Security
 
             return response;
         }
-        public async Task<AuthenticationResponseModel> PostSecurityAcccessRequestAsync()
+        public async Task<AuthenticationResponseModel> PostSecurityAccessRequestAsync()
         {
             string requestContentPayload = JsonConvert.SerializeObject(PostPayload);
 
