@@ -24,9 +24,7 @@ namespace EPaymentsBELSAZOClient.Security
             {
                 throw new Exception("Please check username, password, and URL for authentication service " + BaseAddress + " and username " + PostPayload.Username +  ".");
             }
-            AuthenticationResponseModel response = JsonConvert.DeserializeObject<AuthenticationResponseModel>(responseContent);
-
-            return response;
+            return JsonConvert.DeserializeObject<AuthenticationResponseModel>(responseContent);
         }
         public async Task<AuthenticationResponseModel> PostSecurityAccessRequestAsync()
         {
@@ -37,9 +35,7 @@ namespace EPaymentsBELSAZOClient.Security
             {
                 throw new Exception("Please check username, password, and URL for authentication service " + BaseAddress + " and username " + PostPayload.Username + ".");
             }
-            AuthenticationResponseModel response = JsonConvert.DeserializeObject<AuthenticationResponseModel>(responseContent);
-
-            return response;
+            return JsonConvert.DeserializeObject<AuthenticationResponseModel>(responseContent);
         }
         public override bool ShouldAuthenticate()
         {
