@@ -39,11 +39,11 @@ namespace EPaymentsBELSAZOClient
                 // Settings are read from the config file of this assembly's own location, not from
                 // the host application's config. A missing key makes Settings[...] return null,
                 // and .Value then throws.
-                var mappedPaths = System.Configuration.ConfigurationManager.OpenExeConfiguration(
+                var configuration = System.Configuration.ConfigurationManager.OpenExeConfiguration(
                     System.Reflection.Assembly.GetExecutingAssembly().Location);
-                var baseAddress = mappedPaths.AppSettings.Settings["epaymentBaseAddress"].Value;
+                var baseAddress = configuration.AppSettings.Settings["epaymentBaseAddress"].Value;
                 _instance.BaseAddress = baseAddress;
-                var authenticationAddress = mappedPaths.AppSettings.Settings["authenticationBaseAddress"].Value;
+                var authenticationAddress = configuration.AppSettings.Settings["authenticationBaseAddress"].Value;
                 _instance.AuthenticationAddress = authenticationAddress;
                 logger.Debug("Using base address " + baseAddress);
                 logger.Debug("Using authentication address " + authenticationAddress);
@@ -53,7 +53,7 @@ namespace EPaymentsBELSAZOClient
                 // Reading the token here only touches the property on the existing instance; the
                 // value is discarded. The base class behaviour behind SecurityAccessToken decides
                 // whether this has any effect.
-                var temp = _instance.SecurityAccessToken;
+                _ = _instance.SecurityAccessToken;
             }
             return _instance;
         }
@@ -102,9 +102,9 @@ namespace EPaymentsBELSAZOClient
             // This re-reads the address from config on every call instead of using
             // AuthenticationAddress, so it works without CreateInstance. It will not pick up a
             // value assigned to the property at runtime.
-            var mappedPaths = System.Configuration.ConfigurationManager.OpenExeConfiguration(
+            var configuration = System.Configuration.ConfigurationManager.OpenExeConfiguration(
                 System.Reflection.Assembly.GetExecutingAssembly().Location);
-            var authenticationAddress = mappedPaths.AppSettings.Settings["authenticationBaseAddress"].Value;
+            var authenticationAddress = configuration.AppSettings.Settings["authenticationBaseAddress"].Value;
             var authenticationTokenClient = new AuthenticationTokenClient(new AuthenticationRequestModel()
             {
                 Username = PaymentsClient.UserName,
@@ -116,12 +116,12 @@ namespace EPaymentsBELSAZOClient
                 SecurityAccessToken = response.Token;
             }
         }
-        public bool QueryValidDpmsTransactionIdAsync(string dpmsTransctionId, string dpmsTenantId)
+        public bool QueryValidDpmsTransactionIdAsync(string dpmsTransactionId, string dpmsTenantId)
         {
             // Passing true asks the service for a duplicate check. The result is true only when no
             // transaction was returned, meaning the id is unused. An empty collection still counts
             // as existing, because only null returns true.
-            var existingTransaction = GetSingleTransaction(dpmsTransctionId, dpmsTenantId, true);
+            var existingTransaction = GetSingleTransaction(dpmsTransactionId, dpmsTenantId, true);
             if (existingTransaction != null)
             {
                 return false;
@@ -619,10 +619,10 @@ namespace EPaymentsBELSAZOClient
             // address.
             if (_httpRequestTimeout >= MinHttpRequestTimeout)
             {
-                var objWebRequest = base.GetWebRequest(uri);
-                objWebRequest.Timeout = _httpRequestTimeout;
-                ((HttpWebRequest)objWebRequest).ReadWriteTimeout = _httpRequestTimeout;
-                return objWebRequest;
+                var webRequest = base.GetWebRequest(uri);
+                webRequest.Timeout = _httpRequestTimeout;
+                ((HttpWebRequest)webRequest).ReadWriteTimeout = _httpRequestTimeout;
+                return webRequest;
             }
 
             return base.GetWebRequest(uri);
