@@ -294,7 +294,7 @@ namespace EPaymentsBELSAZOClient
                     }
                     else
                     {
-                        result = (response.GetResponseStream());
+                        result = response.GetResponseStream();
                     }
                 }
                 else
