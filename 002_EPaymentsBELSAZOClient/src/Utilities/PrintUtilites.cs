@@ -10,7 +10,7 @@ namespace EPaymentsBELSAZOClient.Utilities
     /// </summary>
     class PrintUtilites
     {
-		private static string _donwloadFolderPath;
+		private static string _downloadFolderPath;
 
 		[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
 		static extern int SHGetKnownFolderPath(
@@ -38,11 +38,11 @@ namespace EPaymentsBELSAZOClient.Utilities
         {
             // The path is looked up once and cached; if the lookup fails it stays null and is
             // tried again on the next call.
-            if (_donwloadFolderPath == null)
+            if (_downloadFolderPath == null)
             {
-                int result = SHGetKnownFolderPath(KnownFolder.Downloads, 0, IntPtr.Zero, out _donwloadFolderPath);
+                SHGetKnownFolderPath(KnownFolder.Downloads, 0, IntPtr.Zero, out _downloadFolderPath);
             }
-            return _donwloadFolderPath;
+            return _downloadFolderPath;
         }
 
         public static void PrintPDF(String fileName, Stream result)
