@@ -37,11 +37,11 @@ namespace EPaymentsBELSAZOClient.Utilities
                     }
                 }
             }
-            catch (Exception Ex)
+            catch (Exception ex)
             {
                 // This logger must not route back through this appender, or a failure here would
                 // loop.
-                logger.Fatal(Ex);
+                logger.Fatal(ex);
             }
         }
     }
