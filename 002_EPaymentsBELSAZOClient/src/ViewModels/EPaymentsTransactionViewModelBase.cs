@@ -49,14 +49,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         protected async Task<RegionResult> QueryRegionForTransactionAsync(int dpmsMerchantId, string dpmsTenantId)
         {
-            var regionResult = await WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(dpmsMerchantId, dpmsTenantId);
-            return regionResult;
+            return await WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(dpmsMerchantId, dpmsTenantId);
         }
 
         protected async Task<ConfigurationResult> QueryConfigurationForTransactionAsync(string dpmsTenantId)
         {
-            var configResult = await WebClient.GetConfigurationAsync(dpmsTenantId);
-            return configResult;
+            return await WebClient.GetConfigurationAsync(dpmsTenantId);
         }
 		protected void StartCancellationTimeout()
 		{
