@@ -302,8 +302,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             await QueryDeviceInfo(() =>
             {
-                var ret = WebClient.GetDevicesByLocation(locationId);
-                return ret;
+                return WebClient.GetDevicesByLocation(locationId);
             });
         }
 
@@ -391,9 +390,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// </summary>
         private Int32 GetDefaultDevice(TransactionType transactionType)
         {
-            var deviceId = PaymentsClient.DeviceId;
-
-            return deviceId;
+            return PaymentsClient.DeviceId;
         }
 
         #endregion
@@ -653,7 +650,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     {
                         DeviceId = deviceId,
                         DpmsTenantId = dpmsTenantId,
-                        DpmsMerchantId = Convert.ToInt32(dpmsMerchantId),
+                        DpmsMerchantId = dpmsMerchantId,
                         MachineName = System.Environment.MachineName,
                         VersionNumber = typeof(PaymentsWebClient).Assembly.GetName().Version.ToString()
                     };
