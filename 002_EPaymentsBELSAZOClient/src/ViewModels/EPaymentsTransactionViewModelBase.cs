@@ -29,13 +29,13 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		protected EPaymentsTransactionViewModelBase()
         {
-            int intValue;          
+            int timeout;
 
             // Reads the exe's own config file; a missing or non-numeric value leaves
             // CardPresentRequestTimeout at 0.
-            if (int.TryParse(ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location).AppSettings.Settings["CardPresentRequestTimeout"]?.Value, out intValue))
+            if (int.TryParse(ConfigurationManager.OpenExeConfiguration(Assembly.GetExecutingAssembly().Location).AppSettings.Settings["CardPresentRequestTimeout"]?.Value, out timeout))
             {
-                CardPresentRequestTimeout = intValue;
+                CardPresentRequestTimeout = timeout;
             }
             
             _statusTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(StatusTimerIntervalDefault) };
