@@ -1,4 +1,5 @@
 using EPayments.WebAPI.Contracts;
+using EPaymentsBELSAZOClient.Native;
 using EPaymentsBELSAZOClient.Utilities;
 using log4net;
 using Newtonsoft.Json;
@@ -184,7 +185,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                  || transactionResultModel.ResponseText.Contains("TrayApp Cancel", StringComparison.OrdinalIgnoreCase)))
             {
                 //user cancelled
-                TransactionStatus = -99;
+                TransactionStatus = InternalError.UserCanceledTransaction;
             }
             else if (transactionResultModel.Response.StartsWith(TransactionResponseDeclined))
             {
@@ -499,7 +500,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void OnCancel(object param)
         {
             // -99 matches the user-cancel status set in HandleResponseError.
-            TransactionStatus = -99;
+            TransactionStatus = InternalError.UserCanceledTransaction;
 
             if (FinishedEvent != null)
             {
