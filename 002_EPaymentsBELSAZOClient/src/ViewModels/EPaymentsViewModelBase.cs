@@ -231,14 +231,14 @@ namespace EPaymentsBELSAZOClient.ViewModels
             get { return DeviceList; }
         }
 
-        private DeviceResult deviceInfo;
+        private DeviceResult selectedDevice;
 
         public DeviceResult SelectedDevice
         {
-            get { return deviceInfo; }
+            get { return selectedDevice; }
             set
             {
-                deviceInfo = value;
+                selectedDevice = value;
                 RaisePropertyChanged("SelectedDevice");
             }
         }
