@@ -130,12 +130,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				// starts on the device, whose radio the view shows checked.
 				OnRadioButtonSelect(ShowDeviceList ? "SaleCC" : "SaleManualCC");
 			}
-			catch (WebException myEx)
+			catch (WebException webEx)
 			{
-				var errorMessage = new EPaymentsBELSAZOClient.Native.Data.WebUtils();
-				string webErrorMessage = errorMessage.WebErrorResponseMessage(myEx);
+				var webUtils = new WebUtils();
+				string webErrorMessage = webUtils.WebErrorResponseMessage(webEx);
 
-				this.TransactionStatus = errorMessage.GetNativeStatusFromWebErrorResponse(myEx);
+				this.TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(webEx);
 
 				HandleChargeError(webErrorMessage);
 			}
@@ -436,8 +436,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		private void HandlePrintReceiptOnDeviceWebException(WebException webEx)
 		{
-			var errorMessage = new EPaymentsBELSAZOClient.Native.Data.WebUtils();
-			string webErrorMessage = errorMessage.WebErrorResponseMessage(webEx);
+			var webUtils = new WebUtils();
+			string webErrorMessage = webUtils.WebErrorResponseMessage(webEx);
 
 			HandlePrintReceiptOnDeviceError(webErrorMessage);
 		}
@@ -1207,9 +1207,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				worker1.WorkerSupportsCancellation = false;
 				worker1.RunWorkerAsync(argument);
 			}
-			catch (WebException myEx)
+			catch (WebException webEx)
 			{
-				HandleChargeErrorWebException(myEx);
+				HandleChargeErrorWebException(webEx);
 			}
 			catch (Exception ex)
 			{
@@ -1241,9 +1241,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 				OnChargeCompleted(results);
 			}
-			catch (WebException myEx)
+			catch (WebException webEx)
 			{
-				HandleChargeErrorWebException(myEx);
+				HandleChargeErrorWebException(webEx);
 			}
 			catch (Exception ex)
 			{
@@ -1362,10 +1362,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		private void HandleChargeErrorWebException(WebException ex)
 		{
-			var errorMessage = new EPaymentsBELSAZOClient.Native.Data.WebUtils();
-			string webErrorMessage = errorMessage.WebErrorResponseMessage(ex);
+			var webUtils = new WebUtils();
+			string webErrorMessage = webUtils.WebErrorResponseMessage(ex);
 
-			TransactionStatus = errorMessage.GetNativeStatusFromWebErrorResponse(ex);
+			TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(ex);
 
 			HandleChargeError(webErrorMessage);
 		}
@@ -1450,9 +1450,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				worker1.WorkerSupportsCancellation = false;
 				worker1.RunWorkerAsync(argument);
 			}
-			catch (WebException myEx)
+			catch (WebException webEx)
 			{
-				HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. " + myEx.Message);
+				HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. " + webEx.Message);
 			}
 			catch (Exception ex)
 			{
@@ -1482,9 +1482,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				logger.Debug("Undo was successful. Return transaction cancelled to the DPMS.");
 				HandleChargeError("Signature Rejected * Sale has been Voided");
 			}
-			catch (WebException myEx)
+			catch (WebException webEx)
 			{
-				HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. " + myEx.Message);
+				HandleUndoError(ChargeCCResults, TransactionType.ToString(), "Unable to Cancel the transaction. " + webEx.Message);
 			}
 			catch (Exception ex)
 			{
