@@ -325,7 +325,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 		}
 		#endregion
 
-		#region PrintRecieptOnDevice
+		#region PrintReceiptOnDevice
 		public ICommand PrintReceiptCommand { get; set; }
 		private void OnPrintReceiptOnDevice(object param)
 		{
@@ -352,10 +352,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					DeviceId = this.DeviceId,
 					Dispatcher = dispatcher,
 				};
-				BackgroundWorker worker1 = new BackgroundWorker();
-				worker1.DoWork += Worker_DoWorkPrintReceiptOnDevice;
-				worker1.WorkerSupportsCancellation = false;
-				worker1.RunWorkerAsync(argument);
+				BackgroundWorker worker = new BackgroundWorker();
+				worker.DoWork += Worker_DoWorkPrintReceiptOnDevice;
+				worker.WorkerSupportsCancellation = false;
+				worker.RunWorkerAsync(argument);
 			}
 			catch (WebException webEx)
 			{
@@ -1094,11 +1094,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
 						// For GP, the token provider used here is PayFields.
 						PayFieldsTokenProvider provider = new PayFieldsTokenProvider(); //I am going to keep the variable name provider but for GP their tokenprovider is pay field
 
-						IManualEntryToken token = provider.GetManualEntryToken(out var IsCancelled, dispatcher, defaultCardholderAddress, defaultCardholderPostalCode, defaultCardholderName);
+						IManualEntryToken token = provider.GetManualEntryToken(out var isCancelled, dispatcher, defaultCardholderAddress, defaultCardholderPostalCode, defaultCardholderName);
 
 						// If the user cancels the entry form, the status is set to Cancellation
 						// and the charge is stopped through the missing-token path.
-						if (IsCancelled)
+						if (isCancelled)
 						{
 							TransactionStatus = WebUtils.NativeExitStatus.Cancellation;
 							token = null;
@@ -1140,7 +1140,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 			//// to do the processing on the UI Thread
 			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 
-			var ExternalTokenInfo = this.GetExternalTokenInfo(dispatcher, this.ChargeModel.CardholderAddress, this.ChargeModel.CardholderPostalCode, this.ChargeModel.CardholderName);
+			var externalTokenInfo = this.GetExternalTokenInfo(dispatcher, this.ChargeModel.CardholderAddress, this.ChargeModel.CardholderPostalCode, this.ChargeModel.CardholderName);
 			// GetExternalTokenInfo calls HandleChargeError, which sets State to Error, when manual
 			// entry fails or is cancelled. In that case nothing is posted. For SaleCC and UK
 			// manual entry it returns ExternalCardTokenInfo.Error() without setting Error, so the
@@ -1154,7 +1154,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 			{
 				ChargeArgument argument = new ChargeArgument() { Request = null, Dispatcher = dispatcher };
 
-				BackgroundWorker worker1 = new BackgroundWorker();
+				BackgroundWorker worker = new BackgroundWorker();
 
 				// Only inserted-card sales and UK manual entry run on a physical device.
 				// Everything else is sent to the card-not-present device. With no device selected,
@@ -1194,18 +1194,18 @@ namespace EPaymentsBELSAZOClient.ViewModels
 							DpmsMerchantId = System.Convert.ToInt32(this.ChargeModel.DpmsMerchantId),
 							OriginalDpmsTransactionId = "",
 							PatientName = this.ChargeModel.PatientName,
-							ExternalToken = ExternalTokenInfo.Token,
-							IsExternalTokenTemporary = ExternalTokenInfo.IsTokenTemporary,
-							Address = ExternalTokenInfo.Address,
-							PostalCode = ExternalTokenInfo.PostalCode,
-							CardholderName = ExternalTokenInfo.CardholderName,
+							ExternalToken = externalTokenInfo.Token,
+							IsExternalTokenTemporary = externalTokenInfo.IsTokenTemporary,
+							Address = externalTokenInfo.Address,
+							PostalCode = externalTokenInfo.PostalCode,
+							CardholderName = externalTokenInfo.CardholderName,
 							ExcludeFromUseLastCard = this.ExcludeFromUseLastCard,
 						},
 				};
 
-				worker1.DoWork += Worker_DoWork;
-				worker1.WorkerSupportsCancellation = false;
-				worker1.RunWorkerAsync(argument);
+				worker.DoWork += Worker_DoWork;
+				worker.WorkerSupportsCancellation = false;
+				worker.RunWorkerAsync(argument);
 			}
 			catch (WebException webEx)
 			{
@@ -1417,7 +1417,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 		{
 			logger.Debug("Signature was rejected. Trying to undo the charge");
 			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-			BackgroundWorker worker1 = new BackgroundWorker();
+			BackgroundWorker worker = new BackgroundWorker();
 			DisplayProgressMessage = "Cancelling payment...";
 			this.State = ProcessingState.Canceling;
 			// The Canceling state hides the UK completion view, so IsCompleteUK is raised here.
@@ -1446,9 +1446,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					Dispatcher = dispatcher,
 				};
 
-				worker1.DoWork += Worker_DoWorkUndo;
-				worker1.WorkerSupportsCancellation = false;
-				worker1.RunWorkerAsync(argument);
+				worker.DoWork += Worker_DoWorkUndo;
+				worker.WorkerSupportsCancellation = false;
+				worker.RunWorkerAsync(argument);
 			}
 			catch (WebException webEx)
 			{
