@@ -480,7 +480,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 		public bool SwipedCardChecked
 		{
-			get { return !(TransactionType == EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC); }
+			get { return TransactionType != EPayments.WebAPI.Contracts.TransactionType.SaleUseLastCC; }
 		}
 
 		public bool UseLastCardChecked
@@ -588,7 +588,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 		{
 			get
 			{
-				decimal amountNum = new decimal();
+				decimal amountNum = 0;
 				if (!string.IsNullOrEmpty(Amount))
 				{
 					// Amount holds a currency string formatted with "C", so it is parsed back with
@@ -601,8 +601,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				// 123.45 is 3.08625; times 100 is 308.625, floored to 308, giving 3.08 and a total
 				// of 126.53.
 				decimal surcharge = Math.Floor(System.Convert.ToDecimal(this.SurchargePercent) / 100 * amountNum * 100) / 100;
-				decimal add = amountNum + surcharge;
-				return (add).ToString("C", System.Globalization.CultureInfo.CurrentCulture);
+				return (amountNum + surcharge).ToString("C", System.Globalization.CultureInfo.CurrentCulture);
 			}
 		}
 		#endregion
@@ -1228,10 +1227,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 				// The cancellation timeout runs for the whole post. The completion and error
 				// handlers stop it.
 				StartCancellationTimeout();
-				PostTransactionResult results;
 				// This call blocks the worker thread until the device or service answers, or
 				// CardPresentRequestTimeout expires.
-				results = WebClient.PostTransaction<PostTransactionResult>(argument.Request, CardPresentRequestTimeout);
+				PostTransactionResult results = WebClient.PostTransaction<PostTransactionResult>(argument.Request, CardPresentRequestTimeout);
 
 
 
@@ -1468,8 +1466,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 			}
 			try
 			{
-				PostTransactionResult results;
-				results = WebClient.PostUndoTransaction<PostTransactionResult>(argument.Request, CardPresentRequestTimeout);
+				PostTransactionResult results = WebClient.PostUndoTransaction<PostTransactionResult>(argument.Request, CardPresentRequestTimeout);
 
 				if (!results.LanterixTransactionId.HasValue)
 				{
