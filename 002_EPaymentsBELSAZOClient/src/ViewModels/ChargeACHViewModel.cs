@@ -272,10 +272,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
             catch (System.Net.WebException we)
             {
                 // The web error response is turned into the message shown and the status reported.
-                var wu = new WebUtils();
-                var r = wu.WebErrorResponseMessage(we);
-                TransactionStatus = wu.GetNativeStatusFromWebErrorResponse(we);
-                HandleChargeError(r);
+                var webUtils = new WebUtils();
+                var webErrorMessage = webUtils.WebErrorResponseMessage(we);
+                TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(we);
+                HandleChargeError(webErrorMessage);
             }
             catch (Exception e)
             {
@@ -429,10 +429,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch (System.Net.WebException we)
             {
-                var wu = new WebUtils();
-                var r = wu.WebErrorResponseMessage(we);
-                TransactionStatus = wu.GetNativeStatusFromWebErrorResponse(we);
-                HandleChargeError(r);
+                var webUtils = new WebUtils();
+                var webErrorMessage = webUtils.WebErrorResponseMessage(we);
+                TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(we);
+                HandleChargeError(webErrorMessage);
             }
             catch (Exception e)
             {
@@ -466,18 +466,18 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch (System.Net.WebException we)
             {
-                var wu = new WebUtils();
-                var r = wu.WebErrorResponseMessage(we);
-                TransactionStatus = wu.GetNativeStatusFromWebErrorResponse(we);
-                HandleChargeError(r);
+                var webUtils = new WebUtils();
+                var webErrorMessage = webUtils.WebErrorResponseMessage(we);
+                TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(we);
+                HandleChargeError(webErrorMessage);
                 if (TransactionStatus == -6)
                 {
                     // A -6 status whose message ends with either account-details error text is
                     // narrowed to -20, so callers can tell bad bank details apart from other
                     // failures of that status. HandleChargeError has already run, so only the
                     // status changes here.
-                    if (r.EndsWith(InvalidAccountInfo, StringComparison.OrdinalIgnoreCase) ||
-                        r.EndsWith(BadRoutingNumberErrorMessageFromGpi, StringComparison.OrdinalIgnoreCase))
+                    if (webErrorMessage.EndsWith(InvalidAccountInfo, StringComparison.OrdinalIgnoreCase) ||
+                        webErrorMessage.EndsWith(BadRoutingNumberErrorMessageFromGpi, StringComparison.OrdinalIgnoreCase))
                     {
                         TransactionStatus = -20;
                     }
