@@ -195,7 +195,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             get
             {
-                return State == ProcessingState.ChoosingOptions ? true : false;
+                return State == ProcessingState.ChoosingOptions;
             }
         }
         public bool IsProcessing
@@ -203,21 +203,21 @@ namespace EPaymentsBELSAZOClient.ViewModels
             get
             {
                 return (State == ProcessingState.Processing || State == ProcessingState.Initializing
-                    || State == ProcessingState.Canceling) ? true : false;
+                    || State == ProcessingState.Canceling);
             }
         }
         public bool IsComplete
         {
             get
             {
-                return State == ProcessingState.Complete ? true : false;
+                return State == ProcessingState.Complete;
             }
         }
         public bool IsError
         {
             get
             {
-                return State == ProcessingState.Error ? true : false;
+                return State == ProcessingState.Error;
             }
         }
         public DelegateCommand ChargeCommand { get; set; }
@@ -263,7 +263,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 if (!isValid)
                 {
                     HandleChargeError("DpmsTransactionId is duplicated, cannot continue.\r\nPlease click Finish and try again.");
-                    TransactionStatus = -2;
+                    TransactionStatus = WebUtils.NativeExitStatus.NoTransaction;
                     return;
                 }
                 DisplayProgressMessage = "Processing payment...";
@@ -363,7 +363,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 if (results.Response.Contains("UserCancelled", StringComparison.OrdinalIgnoreCase))
                 {
                     HandleChargeError("Transaction Canceled by User");
-                    TransactionStatus = -99;
+                    TransactionStatus = WebUtils.NativeExitStatus.Cancellation;
                     return;
                 }
 
@@ -412,7 +412,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 arg.Request.TransactionRequestDetail.ACH = ACHInformationViewModel.GetACHInformation((string messagePrefix) =>
                 {
                     HandleChargeError(messagePrefix + " run a charge against a patient's bank account.");
-                }, default(Region));
+                }, Region.US);
                 // A null ACH result means the bank details were rejected. The callback has already
                 // reported the error, so no background work is started.
                 if (arg.Request.TransactionRequestDetail.ACH == null)
@@ -512,7 +512,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var convertAmount = Convert.ToDecimal(TransactionResultModel.Amount) * 100m;
                 ChargeModel.ActualAmountCharged = decimal.ToInt32(convertAmount);
                 logger.Debug(string.Format("HandleChargeCompleted - converted {0} to {1}", TransactionResultModel.Amount, ChargeModel.ActualAmountCharged));
-                TransactionStatus = 0;
+                TransactionStatus = WebUtils.NativeExitStatus.Success;
             }
             else
             {
