@@ -227,10 +227,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// <returns></returns>
         public IEnumerable GetErrors(string propertyName)
         {
-            string propertyErrors;
+            string errorMessage;
             // An unknown or valid property yields null; a failing one yields its one message.
-            _propertyErrors.TryGetValue(propertyName, out propertyErrors);
-            return propertyErrors == null ? null : new[] { propertyErrors };
+            _propertyErrors.TryGetValue(propertyName, out errorMessage);
+            return errorMessage == null ? null : new[] { errorMessage };
         }
 
         /// <summary>
