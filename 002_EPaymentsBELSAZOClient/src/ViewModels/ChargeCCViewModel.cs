@@ -162,8 +162,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 					{
 						// The maximum comes from a second configuration call. The help text shows
 						// the range, for example "%      (0% to 3.50%)".
-						maxSurchargePercent = getConfigurationResult?.MaxSurchargePercent ?? 0.0m;
-						this.SurchargePercentHelpText = "%" + string.Format("{0}", "      (0% to " + maxSurchargePercent.ToString("N2") + "%)");
+						maxSurchargePercent = getConfigurationResult.MaxSurchargePercent;
+						this.SurchargePercentHelpText = "%      (0% to " + maxSurchargePercent.ToString("N2") + "%)";
 					}
 
 					this.DefaultSurchargePercent = configuration.DefaultSurchargePercent.ToString(DefaultSurchargePercentFormat);
