@@ -509,8 +509,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 // Amount comes back from the service in currency units, while ChargeModel keeps
                 // cents. For example "123.45" becomes 12345m, and decimal.ToInt32 then gives
                 // 12345. If the text is not a valid number, Convert.ToDecimal throws here.
-                var convertAmount = Convert.ToDecimal(TransactionResultModel.Amount) * 100m;
-                ChargeModel.ActualAmountCharged = decimal.ToInt32(convertAmount);
+                var amountInCents = Convert.ToDecimal(TransactionResultModel.Amount) * 100m;
+                ChargeModel.ActualAmountCharged = decimal.ToInt32(amountInCents);
                 logger.Debug(string.Format("HandleChargeCompleted - converted {0} to {1}", TransactionResultModel.Amount, ChargeModel.ActualAmountCharged));
                 TransactionStatus = WebUtils.NativeExitStatus.Success;
             }
