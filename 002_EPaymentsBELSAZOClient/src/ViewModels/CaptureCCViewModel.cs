@@ -101,9 +101,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
             catch (System.Net.WebException ex)
             {
                 WebUtils utils = new WebUtils();
-                string ErrorMessage = utils.WebErrorResponseMessage(ex);
+                string message = utils.WebErrorResponseMessage(ex);
                 TransactionStatus = utils.GetNativeStatusFromWebErrorResponse(ex);
-                HandleChargeError(ErrorMessage);
+                HandleChargeError(message);
             }
             catch (System.Exception ex)
             {
@@ -414,7 +414,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             if (State != ProcessingState.Canceling)
             {
-                ResultsData Results = new ResultsData()
+                ResultsData results = new ResultsData()
                 {
                     AccountNumber = transactionResult.AccountNumber,
                     Amount = transactionResult.Amount,
@@ -436,14 +436,14 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // Response is used without a null check. If it is null, the exception is caught in
                 // Worker_DoWork and reported as an error.
-                if (Results.Response.Contains("UserCancelled", StringComparison.OrdinalIgnoreCase))
+                if (results.Response.Contains("UserCancelled", StringComparison.OrdinalIgnoreCase))
                 {
                     HandleChargeError("Transaction Canceled by User");
                     TransactionStatus = InternalError.UserCanceledTransaction;
                 }
                 else
                 {
-                    HandleChargeCompleted(Results, this.TransactionType.ToString());
+                    HandleChargeCompleted(results, this.TransactionType.ToString());
                 }
             }
         }
@@ -465,13 +465,13 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 try
                 {
                     EPaymentsBELSAZOClient.ManualEntryTokenProviders.GpiPayFields.PayFieldsTokenProvider provider = new EPaymentsBELSAZOClient.ManualEntryTokenProviders.GpiPayFields.PayFieldsTokenProvider();
-                    bool cancelPD = false;
-                    EPaymentsBELSAZOClient.ManualEntryTokenProviders.IManualEntryToken manualEntryToken = provider.GetManualEntryToken(out cancelPD, dispatcher,
+                    bool userCancelled = false;
+                    EPaymentsBELSAZOClient.ManualEntryTokenProviders.IManualEntryToken manualEntryToken = provider.GetManualEntryToken(out userCancelled, dispatcher,
                         defaultCardholderAddress, defaultCardholderPostalCode, defaultCardholderName);
                     // A user cancel is recorded first, and then the missing token also leads to
                     // the manual-entry error message. The order matters: the status is set before
                     // HandleChargeError runs.
-                    if (cancelPD)
+                    if (userCancelled)
                     {
                         this.TransactionStatus = InternalError.UserCanceledTransaction;
                         manualEntryToken = null;
@@ -525,8 +525,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 var toolkitVersion = GetToolkitVersion(PaymentsClient.DpmsTenantId, CaptureCCModel.DpmsMerchantId, deviceId);
 
                 // Check for updated version of Toolkit
-                Version CompareLocalApiVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
-                if (new Version(toolkitVersion.VersionNumber) > CompareLocalApiVersion)
+                Version currentVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
+                if (new Version(toolkitVersion.VersionNumber) > currentVersion)
                 {
                     UpdateAvailable = toolkitVersion.UpdateAvailable;
                     UpdateMessage = toolkitVersion.UpdateMessage;
@@ -648,9 +648,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void HandleChargeErrorWebException(System.Net.WebException ex)
         {
             WebUtils utils = new WebUtils();
-            string ErrorMessage = utils.WebErrorResponseMessage(ex);
+            string message = utils.WebErrorResponseMessage(ex);
             this.TransactionStatus = utils.GetNativeStatusFromWebErrorResponse(ex);
-            HandleChargeError(ErrorMessage);
+            HandleChargeError(message);
         }
 
         protected override void HandleChargeError(string errorMessage)
