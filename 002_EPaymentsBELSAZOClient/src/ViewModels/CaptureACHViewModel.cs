@@ -62,9 +62,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
             catch (System.Net.WebException ex)
             {
                 WebUtils utils = new WebUtils();
-                string ErrorMessage = utils.WebErrorResponseMessage(ex);
+                string message = utils.WebErrorResponseMessage(ex);
                 this.TransactionStatus = utils.GetNativeStatusFromWebErrorResponse(ex);
-                HandleChargeError(ErrorMessage);
+                HandleChargeError(message);
             }
             catch (System.Exception ex)
             {
@@ -276,8 +276,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
             if (State != ProcessingState.Canceling)
             {
                 // Convert JSON response to data to be handled through required methods
-                ResultsData Results = JsonConvert.DeserializeObject<ResultsData>(responseBody);
-                HandleChargeCompleted(Results, TransactionType.ToString());
+                ResultsData results = JsonConvert.DeserializeObject<ResultsData>(responseBody);
+                HandleChargeCompleted(results, TransactionType.ToString());
             }
         }
 
@@ -336,7 +336,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 {
                     Request = new EPayments.WebAPI.Contracts.PostTransactionRequest()
                     {
-                        DeviceId = SelectedDevice == null ? 0 : SelectedDevice.DeviceId,
+                        DeviceId = SelectedDevice == null ? FixedDeviceIds.DefaultDevice : SelectedDevice.DeviceId,
                         TransactionType = TransactionType,
                         TransactionRequestDetail = new TransactionRequestDetail
                         {
@@ -400,9 +400,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
             catch (System.Net.WebException ex)
             {
                 WebUtils utils = new WebUtils();
-                string ErrorMessage = utils.WebErrorResponseMessage(ex);
+                string message = utils.WebErrorResponseMessage(ex);
                 this.TransactionStatus = utils.GetNativeStatusFromWebErrorResponse(ex);
-                HandleChargeError(ErrorMessage);
+                HandleChargeError(message);
 
                 // HandleChargeError has already run by this point, so changing the status here
                 // affects only TransactionStatus, not the message the user sees.
@@ -411,8 +411,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     // An account-info or routing-number rejection is recorded as AmountDueIsZero
                     // instead of the general WebAPI error. Callers that read TransactionStatus see
                     // that code.
-                    if ((ErrorMessage.EndsWith(InvalidAccountInfo, System.StringComparison.OrdinalIgnoreCase))
-                        || (ErrorMessage.EndsWith(BadRoutingNumberErrorMessageFromGpi, StringComparison.OrdinalIgnoreCase)))
+                    if ((message.EndsWith(InvalidAccountInfo, System.StringComparison.OrdinalIgnoreCase))
+                        || (message.EndsWith(BadRoutingNumberErrorMessageFromGpi, StringComparison.OrdinalIgnoreCase)))
                     {
                         this.TransactionStatus = InternalError.AmountDueIsZero;
                     }
@@ -468,7 +468,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             if (State != ProcessingState.Canceling)
             {
-                ResultsData Results = new ResultsData()
+                ResultsData results = new ResultsData()
                 {
                     AccountNumber = transactionResult.AccountNumber,
                     Amount = transactionResult.Amount,
@@ -490,14 +490,14 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // Response is used without a null check, so a result with a null ResponseStatus
                 // throws here. Worker_DoWork then catches that and reports it as an error.
-                if (Results.Response.Contains("UserCancelled", StringComparison.OrdinalIgnoreCase))
+                if (results.Response.Contains("UserCancelled", StringComparison.OrdinalIgnoreCase))
                 {
                     HandleChargeError("Transaction Canceled by User");
                     this.TransactionStatus = InternalError.UserCanceledTransaction;
                 }
                 else
                 {
-                    HandleChargeCompleted(Results, this.TransactionType.ToString());
+                    HandleChargeCompleted(results, this.TransactionType.ToString());
                 }
             }
         }
