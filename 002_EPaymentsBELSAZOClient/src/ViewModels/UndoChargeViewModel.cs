@@ -94,7 +94,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             try
             {
                 //Get the RegionID for the transaction, can't add extra functionality to the selectdevice page as its used for all types of transactions
-                QueryUndoTransactionInfoAsync();
+                QueryUndoTransactionInfo();
                 await QueryRegionForUndoTransactionAsync();
 
                 // A false result stops the flow in the error state before any device is offered.
@@ -141,7 +141,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             RaisePropertyChanged("CardNumber");
         }
 
-        private void QueryUndoTransactionInfoAsync()
+        private void QueryUndoTransactionInfo()
         {
             UndoTransactionInfo = this.WebClient.GetTransaction(this.UndoChargePayment.OriginalDpmsTransactionId, PaymentsClient.DpmsTenantId.ToString());
             if (UndoTransactionInfo != null)
@@ -170,11 +170,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private async Task QueryRegionForUndoTransactionAsync()
         {
-            var Result = await QueryRegionForTransactionAsync(UndoTransactionInfo.DpmsMerchantId, UndoTransactionInfo.DpmsTenantId);
-            RegionCountry = Result.CountryCode;
+            var regionResult = await QueryRegionForTransactionAsync(UndoTransactionInfo.DpmsMerchantId, UndoTransactionInfo.DpmsTenantId);
+            RegionCountry = regionResult.CountryCode;
             // Region 4 always shows the device list and reformats a passed amount in pounds; with
             // none passed, the amount above from the original transaction stays.
-            if (Result.RegionId == 4)
+            if (regionResult.RegionId == (int)Region.GB)
             {
                 this.ShowDeviceList = true;
                 var culture = new System.Globalization.CultureInfo("en-GB");
@@ -394,10 +394,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void HandleUndoChargeErrorWebException(WebException webEx)
         {
-            var minierr = new WebUtils();
-            string message = minierr.WebErrorResponseMessage(webEx);
+            var webUtils = new WebUtils();
+            string message = webUtils.WebErrorResponseMessage(webEx);
 
-            TransactionStatus = (int)minierr.GetNativeStatusFromWebErrorResponse(webEx);
+            TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(webEx);
             HandleChargeError(message);
         }
 
@@ -530,8 +530,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void HandlePrintReceiptOnDeviceWebException(WebException webEx)
         {
-            var minierr = new WebUtils();
-            string message = minierr.WebErrorResponseMessage(webEx);
+            var webUtils = new WebUtils();
+            string message = webUtils.WebErrorResponseMessage(webEx);
 
             HandlePrintReceiptOnDeviceError(message);
         }
