@@ -127,10 +127,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // Turns the HTTP error body into a message and a native status code, so the status
                 // is set before the screen goes into its error state.
-                var webErrorMessage = new WebUtils();
+                var webUtils = new WebUtils();
 
-                string message = webErrorMessage.WebErrorResponseMessage(webEx);
-                this.TransactionStatus = webErrorMessage.GetNativeStatusFromWebErrorResponse(webEx);
+                string message = webUtils.WebErrorResponseMessage(webEx);
+                this.TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(webEx);
 
                 HandleChargeError(message);
             }
@@ -185,10 +185,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             // Uses the tenant id stored on the transaction, while the merchant query uses the
             // client's configured tenant id.
-            var councilusaRegionResult = await this.WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(this.ReprintReceiptTransactionInfo.DpmsMerchantId, this.ReprintReceiptTransactionInfo.DpmsTenantId);
+            var regionResult = await this.WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(this.ReprintReceiptTransactionInfo.DpmsMerchantId, this.ReprintReceiptTransactionInfo.DpmsTenantId);
             // The amount is formatted only for this region; for any other region
             // ReprintReceiptAmount stays null.
-            if (Region.GB == (Region)councilusaRegionResult.RegionId)
+            if (Region.GB == (Region)regionResult.RegionId)
             {
                 CultureInfo cultureInfo = new CultureInfo(@"en-GB");
                 // Formatted as currency in en-GB, e.g. 12.5 shows as £12.50; a null amount gives a
@@ -401,11 +401,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 int selectedDeviceId = this.SelectedDevice.DeviceId;
                 // This version lookup runs on the UI thread before the worker starts.
                 var version = GetToolkitVersion(PaymentsClient.DpmsTenantId, ReprintReceiptTransactionInfo.DpmsMerchantId, selectedDeviceId);
-                var toolkitVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
+                var currentVersion = typeof(PaymentsWebClient).Assembly.GetName().Version;
 
                 // The update notice is set only when the server version number is greater than
                 // this assembly's; the reprint still goes ahead either way.
-                if (new Version(version.VersionNumber) > toolkitVersion)
+                if (new Version(version.VersionNumber) > currentVersion)
                 {
                     this.UpdateAvailable = version.UpdateAvailable;
                     this.UpdateMessage = version.UpdateMessage;
@@ -431,7 +431,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch (WebException webEx)
             {
-                HandleUndoChargeErrorWebException(webEx);
+                HandleReprintReceiptErrorWebException(webEx);
             }
             catch (Exception ex)
             {
@@ -468,7 +468,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 }
 
                 // The cancellation timeout starts only after the device has accepted the request;
-                // HandleUndoChargeCompleted stops it.
+                // HandleReprintReceiptCompleted stops it.
                 StartCancellationTimeout();
 
                 // Runs on the worker thread; the dispatcher in the arguments is not used for this
@@ -477,7 +477,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch (WebException webEx)
             {
-                HandleUndoChargeErrorWebException(webEx);
+                HandleReprintReceiptErrorWebException(webEx);
             }
             catch (Exception ex)
             {
@@ -504,7 +504,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     IsSuccessful = printReceiptResponse.IsSuccessful
                 };
 
-                this.HandleUndoChargeCompleted(result);
+                this.HandleReprintReceiptCompleted(result);
             }
         }
 
@@ -538,23 +538,23 @@ namespace EPaymentsBELSAZOClient.ViewModels
             };
 
             /* Properties and Values (in order to set the property value: https://stackoverflow.com/a/6978229 */
-            foreach (PropertyInfo props in results.GetType().GetProperties())
+            foreach (PropertyInfo property in results.GetType().GetProperties())
             {
-                var sourceProperty = props.GetValue(results, null);
-                if (sourceProperty != null)
+                var value = property.GetValue(results, null);
+                if (value != null)
                 {
-                    props.SetValue(result, sourceProperty, null);
+                    property.SetValue(result, value, null);
                 }
             }
 
-            this.HandleUndoChargeCompleted(result);
+            this.HandleReprintReceiptCompleted(result);
         }
 
         /// <summary>
-        /// Handles the undo charge completed.
+        /// Handles the reprint receipt completed.
         /// </summary>
         /// <param name="result">The result.</param>
-        private void HandleUndoChargeCompleted(ExtendedTransactionResponse result)
+        private void HandleReprintReceiptCompleted(ExtendedTransactionResponse result)
         {
             // Guards against handling a completion twice, for example from both the device path
             // and the base-class path.
@@ -599,13 +599,13 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// Handles the web exception.
         /// </summary>
         /// <param name="webEx">The web ex.</param>
-        private void HandleUndoChargeErrorWebException(WebException webEx)
+        private void HandleReprintReceiptErrorWebException(WebException webEx)
         {
-            WebUtils webError = new WebUtils();
+            WebUtils webUtils = new WebUtils();
 
-            String message = webError.WebErrorResponseMessage(webEx);
+            String message = webUtils.WebErrorResponseMessage(webEx);
             // The status is set from the web error before the state switches to Error.
-            this.TransactionStatus = webError.GetNativeStatusFromWebErrorResponse(webEx);
+            this.TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(webEx);
 
             HandleChargeError(message);
         }
