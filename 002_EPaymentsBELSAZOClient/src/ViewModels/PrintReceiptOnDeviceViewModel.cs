@@ -203,12 +203,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 if (TransactionResult.Response.Equals(PrintJobStatusModel.PrintJobStatus.DONE.ToString()))
                 {
                     ResultMessage = TransactionResult.ResponseText;
-                    TransactionStatus = 0;
+                    TransactionStatus = (int)TransactionManager.TransactionStatus.ReceiptSuccess;
                 }
                 else
                 {
                     ResultMessage = "Receipt Successful";
-                    TransactionStatus = 0;
+                    TransactionStatus = (int)TransactionManager.TransactionStatus.ReceiptSuccess;
                 }
             }
             else
