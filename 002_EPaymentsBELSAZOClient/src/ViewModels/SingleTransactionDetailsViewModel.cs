@@ -65,7 +65,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 if (this.TransactionDetailsType == TransactionDetailsType.ByDpmsTransactionId)
                 {
-                    await this.QueryTransactionInfoListByDpmsTransactionId();
+                    await this.QueryTransactionInfoByDpmsTransactionId();
                 }
 
                 // Region errors are caught inside, so the view still becomes Complete with default
@@ -79,10 +79,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
             catch (System.Net.WebException webEx)
             {
-                var webErrorMessage = new WebUtils();
+                var webUtils = new WebUtils();
 
-                String message = webErrorMessage.WebErrorResponseMessage(webEx);
-                this.TransactionStatus = webErrorMessage.GetNativeStatusFromWebErrorResponse(webEx);
+                String message = webUtils.WebErrorResponseMessage(webEx);
+                this.TransactionStatus = webUtils.GetNativeStatusFromWebErrorResponse(webEx);
 
                 HandleError(message);
             }
@@ -330,7 +330,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
         }
 
-        private async Task QueryTransactionInfoListByDpmsTransactionId()
+        private async Task QueryTransactionInfoByDpmsTransactionId()
         {
             await Task.Run(() =>
             {
@@ -356,11 +356,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
             try
             {
                 // Uses the client's tenant id, not one taken from the transaction.
-                var results = await this.WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(this.PaymentTransactionInfo.DpmsMerchantId, PaymentsClient.DpmsTenantId);
-                this.TransactionRegion = (Region)results.RegionId;
+                var regionResult = await this.WebClient.GetRegionByDpmsMerchantIdAndTenantIdAsync(this.PaymentTransactionInfo.DpmsMerchantId, PaymentsClient.DpmsTenantId);
+                this.TransactionRegion = (Region)regionResult.RegionId;
                 // An unknown language throws CultureNotFoundException; the general catch logs it
                 // and RegionCulture stays null.
-                this.RegionCulture = new CultureInfo(results.Language);
+                this.RegionCulture = new CultureInfo(regionResult.Language);
 
                 if (TransactionRegion == Region.GB)
                 {
