@@ -73,7 +73,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             NoUI = noUI;
             TransactionDetailsType = TransactionDetailsType.ByDateRange;
-            StartDate = StartDate = startDate.ToString("MM-dd-yyyy");
+            StartDate = startDate.ToString("MM-dd-yyyy");
             EndDate = endDate.ToString("MM-dd-yyyy");
             Init().Wait();
         }
@@ -113,7 +113,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 State = ProcessingState.Complete;
                 // Zero marks success. Only web errors set a native status below. Other exceptions
                 // leave TransactionStatus as it was.
-                TransactionStatus = 0;
+                TransactionStatus = (int)TransactionManager.TransactionStatus.ReceiptSuccess;
             }
             catch (System.Net.WebException exc)
             {
@@ -185,8 +185,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // The local time zone id goes with the date range, so the server can read the
                 // dates as local calendar days.
-                var localtime = TimeZoneInfo.Local;
-                string timezoneId = localtime.Id;
+                string timezoneId = TimeZoneInfo.Local.Id;
                 // This lookup assigns the returned collection directly instead of casting and
                 // copying it like the other lookups.
                 PaymentTransactionInfoList = WebClient.GetTransactionsByTenantIdAndDateRange(PaymentsClient.DpmsTenantId.ToString(), StartDate, EndDate, timezoneId);
