@@ -36,7 +36,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     var index = AccountCredentials.LastIndexOf(':');
                     if (index > 0)
                     {
-                        return AccountCredentials.Substring(0, AccountCredentials.LastIndexOf(':')) + ":xx";
+                        return AccountCredentials.Substring(0, index) + ":xx";
                     }
                 }
                 return AccountCredentials;
