@@ -37,10 +37,10 @@ namespace EPaymentsBELSAZOClient.Views
                 return;
 
             TabItem tabItem = sender as TabItem;
-            var testModel = tabItem.DataContext as CustomerOnboardingViewModelBase;
+            var tabViewModel = tabItem.DataContext as CustomerOnboardingViewModelBase;
             // A tab whose DataContext is not a CustomerOnboardingViewModelBase still goes on to
             // the check; only an explicit RequiresSecurity of false skips it.
-            if (testModel != null && testModel.RequiresSecurity == false)
+            if (tabViewModel != null && tabViewModel.RequiresSecurity == false)
                 return;
 
             if (tabItem != null)
