@@ -16,15 +16,15 @@ namespace EPaymentsBELSAZOClient.ViewModels
     {
         public ObservableCollection<FrameworkElement> MultiMerchantList { get; set; }
 
-        private ObservableCollection<MultiMerchantViewModel> multiMerchantViewModel;
+        private ObservableCollection<MultiMerchantViewModel> multiMerchantViewModels;
 
-        public ObservableCollection<MultiMerchantViewModel> MultiMerchantViewModel
+        public ObservableCollection<MultiMerchantViewModel> MultiMerchantViewModels
         {
-            get { return this.multiMerchantViewModel; }
+            get { return this.multiMerchantViewModels; }
             set
             {
-                this.multiMerchantViewModel = value;
-                this.RaisePropertyChanged("MultiMerchantViewModel");
+                this.multiMerchantViewModels = value;
+                this.RaisePropertyChanged("MultiMerchantViewModels");
             }
         }
 
@@ -70,7 +70,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
             // One row view model per practice merchant, created after the matching above so
             // TsysMerchantId already holds the mapped ID.
-            var dpmsMerchantsViewModel = dpmsMerchants.Select(merchant => new MultiMerchantViewModel(merchant)
+            var dpmsMerchantViewModels = dpmsMerchants.Select(merchant => new MultiMerchantViewModel(merchant)
             {
                 MerchantName = merchant.MerchantName,
                 DpmsMerchantId = merchant.DpmsMerchantId,
@@ -78,7 +78,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 TsysMerchantId = merchant.ExternalMerchantId
             }).ToList();
 
-            this.MultiMerchantViewModel = new ObservableCollection<MultiMerchantViewModel>(dpmsMerchantsViewModel);
+            this.MultiMerchantViewModels = new ObservableCollection<MultiMerchantViewModel>(dpmsMerchantViewModels);
 
             // Now generate the multimerchant dialog items
             CreateMultiMerchantDialogItems(dpmsMerchants, tsysMerchants);
@@ -149,7 +149,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // Assumes every practice merchant has a row view model with the same
                 // DpmsMerchantId; the constructor creates one for each.
-                var multiMerchantViewModel = this.MultiMerchantViewModel.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
+                var multiMerchantViewModel = this.MultiMerchantViewModels.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
 
                 multiMerchantViewModel.TsysMerchantId = addedExternalMerchantId;
 
@@ -162,7 +162,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 dpmsMerchant.ExternalMerchantId = addedExternalMerchantId;
 
-                var multiMerchantViewModel = this.MultiMerchantViewModel.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
+                var multiMerchantViewModel = this.MultiMerchantViewModels.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
 
                 multiMerchantViewModel.TsysMerchantId = addedExternalMerchantId;
 

@@ -65,7 +65,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private ObservableCollection<LocationViewModel> LocationViewModels { get; set; }
         private ObservableCollection<TenantViewModel> TenantViewModels { get; set; }
 
-        private ObservableCollection<MultiMerchantViewModel> MultiMerchantViewModel { get; set; }
+        private ObservableCollection<MultiMerchantViewModel> MultiMerchantViewModels { get; set; }
         private ConfigurationPrintingViewModel ConfigurationPrintingViewModel { get; set; }
 
         private List<DeviceResult> Devices { get { return devices; } set { devices = value; } }
@@ -213,14 +213,14 @@ namespace EPaymentsBELSAZOClient.ViewModels
             ConfigurationPrintingViewModel = new ConfigurationPrintingViewModel(this, PracticeConfig, WorkstationViewModel, Devices);
             ConfigurationViewModels.Add(ConfigurationPrintingViewModel);
             // The multi-merchant tab is added only when merchant data was supplied and the
-            // merchant query returned at least one entry; otherwise MultiMerchantViewModel stays
+            // merchant query returned at least one entry; otherwise MultiMerchantViewModels stays
             // null.
             if (MultiMerchantsData != null && TsysMerchants.Count > 0)
             {
                 var multiMerchantViewModel = new ConfigurationMultiMerchantsViewModel(this,
                     MultiMerchantsData, TsysMerchants);
                 ConfigurationViewModels.Add(multiMerchantViewModel);
-                MultiMerchantViewModel = multiMerchantViewModel.MultiMerchantViewModel;
+                MultiMerchantViewModels = multiMerchantViewModel.MultiMerchantViewModels;
             }
 
             // Resetting to -1 first makes the next assignment raise a change even when the stored
@@ -426,9 +426,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 SaveMerchants(); 
                 SaveDevices();
                 
-                // MultiMerchantViewModel is set only when merchant data was supplied and the
+                // MultiMerchantViewModels is set only when merchant data was supplied and the
                 // merchant query also returned entries.
-                if (MultiMerchantViewModel != null)
+                if (MultiMerchantViewModels != null)
                 {
                     SaveMultiMerchant();
                 }
@@ -537,7 +537,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         }
         private void SaveMultiMerchant()
         {
-            foreach (var multiMerchantViewModel in MultiMerchantViewModel)
+            foreach (var multiMerchantViewModel in MultiMerchantViewModels)
             {
                 // Rows whose merchant id is "-1" are skipped. Convert.ToInt32 throws on other
                 // non-numeric text, and that aborts the save.
