@@ -141,30 +141,30 @@ namespace EPaymentsBELSAZOClient.ViewModels
             var dpmsMerchant = (MultiMerchantData)comboBox.DataContext;
             // Assumes an item is selected. Clearing the selection would make SelectedValue null
             // and throw here.
-            var addedExternalMerchantId = comboBox.SelectedValue.ToString();
+            var selectedExternalMerchantId = comboBox.SelectedValue.ToString();
             // Set External merchant id from fetchmerchant api result to dpmsmerchant object
             if (dpmsMerchant.ExternalMerchantId == null)
             {
-                dpmsMerchant.ExternalMerchantId = addedExternalMerchantId;
+                dpmsMerchant.ExternalMerchantId = selectedExternalMerchantId;
 
                 // Assumes every practice merchant has a row view model with the same
                 // DpmsMerchantId; the constructor creates one for each.
                 var multiMerchantViewModel = this.MultiMerchantViewModels.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
 
-                multiMerchantViewModel.TsysMerchantId = addedExternalMerchantId;
+                multiMerchantViewModel.TsysMerchantId = selectedExternalMerchantId;
 
                 multiMerchantViewModel.SetDirty();
                 this.SetDirty();
             }
             // Check if merchant selected in dropdown is same as TsysMerchantId in DpmsMerchant and set DpmsMerchant.TsysmerchantId to selected merchant when not having same merchant id in resource.
             // This is to handle scenario when reseller changed from one merchant to another. We need to retain the new TsysmerchantId.
-            else if (dpmsMerchant.ExternalMerchantId.CompareTo(addedExternalMerchantId) != 0)
+            else if (dpmsMerchant.ExternalMerchantId.CompareTo(selectedExternalMerchantId) != 0)
             {
-                dpmsMerchant.ExternalMerchantId = addedExternalMerchantId;
+                dpmsMerchant.ExternalMerchantId = selectedExternalMerchantId;
 
                 var multiMerchantViewModel = this.MultiMerchantViewModels.FirstOrDefault(merchant => merchant.DpmsMerchantId == dpmsMerchant.DpmsMerchantId);
 
-                multiMerchantViewModel.TsysMerchantId = addedExternalMerchantId;
+                multiMerchantViewModel.TsysMerchantId = selectedExternalMerchantId;
 
                 multiMerchantViewModel.SetDirty();
                 this.SetDirty();
