@@ -120,7 +120,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             var deviceViewModel = param as DeviceViewModel;
 
-            var editDevice = new ConfigurationEditDeviceViewModel(param as DeviceViewModel, this.Locations);
+            var editDevice = new ConfigurationEditDeviceViewModel(deviceViewModel, this.Locations);
 
 
             editDevice.CancelledEvent += (sender, e) =>

@@ -114,7 +114,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             var locationViewModel = param as LocationViewModel;
 
-            var editLocation = new ConfigurationEditLocationViewModel(param as LocationViewModel);
+            var editLocation = new ConfigurationEditLocationViewModel(locationViewModel);
 
 
             editLocation.CancelledEvent += (sender, e) =>

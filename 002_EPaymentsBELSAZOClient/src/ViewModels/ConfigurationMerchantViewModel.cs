@@ -80,7 +80,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             var merchantViewModel = param as MerchantViewModel;
 
-            var editMerchant = new ConfigurationEditMerchantViewModel(param as MerchantViewModel);
+            var editMerchant = new ConfigurationEditMerchantViewModel(merchantViewModel);
 
 
             editMerchant.CancelledEvent += (sender, e) =>

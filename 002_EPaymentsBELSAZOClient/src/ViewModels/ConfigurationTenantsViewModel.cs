@@ -103,7 +103,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             // If param is not a TenantViewModel, this is null and the Finished handler throws.
             TenantViewModel tenantViewModel = param as TenantViewModel;
 
-            ConfigurationEditTenantViewModel editViewModel = new ConfigurationEditTenantViewModel(param as TenantViewModel);
+            ConfigurationEditTenantViewModel editViewModel = new ConfigurationEditTenantViewModel(tenantViewModel);
             editViewModel.CancelledEvent += (sender, e) =>
             {
                 this.HidePopupCommand.Execute(null);
