@@ -18,9 +18,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public ICommand EditCommand { get; set; }
         public Location Location { get; set; }
 
-        public LocationViewModel(ICommand editLocationComand, Location location)
+        public LocationViewModel(ICommand editLocationCommand, Location location)
         {
-            EditCommand = editLocationComand;
+            EditCommand = editLocationCommand;
             Id = -1;
 
             Location = location;
