@@ -49,9 +49,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 
 
-            List<LocationViewModel> tempLocationVMs = locations.Select(location => new LocationViewModel(this.EditLocationCommand, location) { Description = location.Description, Id = location.LocationId, ShowDevices = location.ShowDevices }).ToList();
+            List<LocationViewModel> locationVMs = locations.Select(location => new LocationViewModel(this.EditLocationCommand, location) { Description = location.Description, Id = location.LocationId, ShowDevices = location.ShowDevices }).ToList();
             LocationViewModels = new ObservableCollection<LocationViewModel>();
-            foreach(var locationVM in tempLocationVMs)
+            foreach(var locationVM in locationVMs)
             {
                 this.LocationViewModels.Add(locationVM);
             }

@@ -28,9 +28,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
             EditMerchantCommand = new DelegateCommand(OnEditMerchant);
 
             // LocationName is null when no location matches the merchant's LocationId.
-            var tempMerchantVMs = merchants.Select(merchant => new MerchantViewModel(EditMerchantCommand){ Description = merchant.DpmsMerchantName, DpmsMerchantId=merchant.DpmsMerchantId, DpmsTenantId=merchant.DpmsTenantId, MerchantId = merchant.ExternalMerchantId, AccountCredentials = merchant.AccountCredentials, LocationName = locations.FirstOrDefault(l=>l.LocationId == merchant.LocationId)?.Description  }).ToList();
+            var merchantVMs = merchants.Select(merchant => new MerchantViewModel(EditMerchantCommand){ Description = merchant.DpmsMerchantName, DpmsMerchantId=merchant.DpmsMerchantId, DpmsTenantId=merchant.DpmsTenantId, MerchantId = merchant.ExternalMerchantId, AccountCredentials = merchant.AccountCredentials, LocationName = locations.FirstOrDefault(l=>l.LocationId == merchant.LocationId)?.Description  }).ToList();
 
-            this.MerchantViewModels = new ObservableCollection<MerchantViewModel>(tempMerchantVMs);
+            this.MerchantViewModels = new ObservableCollection<MerchantViewModel>(merchantVMs);
 
             this.Merchants = merchants;
             this.TenantName = tenantName;
