@@ -15,13 +15,13 @@ namespace EPaymentsBELSAZOClient.ViewModels
         #endregion
 
         public ConfigurationPrintingViewModel(ConfigurationViewModel owner, 
-            ConfigurationResult existingConfig, WorkstationViewModel configData,List<DeviceResult> devices)
+            ConfigurationResult existingConfig, WorkstationViewModel workstationViewModel,List<DeviceResult> devices)
             : base(owner)
         {
             // Shares the owner's PracticeConfig instance, so the owner's POST or PUT sends these
             // edits.
             PracticeConfig = existingConfig;
-            WorkstationViewModel = configData;
+            WorkstationViewModel = workstationViewModel;
         }
 
         #region Bindings
