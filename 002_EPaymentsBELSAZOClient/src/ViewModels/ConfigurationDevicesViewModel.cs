@@ -16,7 +16,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private ICommand HidePopupCommand { get; set; }
 
 
-        public ConfigurationDevicesViewModel(ConfigurationViewModel owner, ICommand showPopup, ICommand hidePopup, List<EPayments.WebAPI.Contracts.DeviceResult> devices, List<EPayments.WebAPI.Contracts.Location> locations)
+        public ConfigurationDevicesViewModel(ConfigurationViewModel owner, ICommand showPopup, ICommand hidePopup, List<DeviceResult> devices, List<Location> locations)
             : base(owner)
         { 
             this.ShowPopupCommand = showPopup;
