@@ -16,7 +16,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
     {
         public DeviceViewModel DeviceViewModel { get; set; }
 
-        ObservableCollection<ConfigurationEditDeviceLocationViewModel> locations = new ObservableCollection<ConfigurationEditDeviceLocationViewModel>();
+        ObservableCollection<ConfigurationEditDeviceLocationViewModel> locationViewModels = new ObservableCollection<ConfigurationEditDeviceLocationViewModel>();
         public ConfigurationEditDeviceViewModel(DeviceViewModel deviceViewModel, List<Location> locations)
         {
             this.DeviceViewModel = deviceViewModel;
@@ -26,10 +26,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
             // Preselects the row matching the device's current location by LocationId, not by
             // reference.
-            foreach (var l in locations)
+            foreach (var location in locations)
             {
-                var locationVM = new ConfigurationEditDeviceLocationViewModel(l);
-                locationVM.IsSelected = deviceViewModel.Location != null && deviceViewModel.Location.LocationId == l.LocationId;
+                var locationVM = new ConfigurationEditDeviceLocationViewModel(location);
+                locationVM.IsSelected = deviceViewModel.Location != null && deviceViewModel.Location.LocationId == location.LocationId;
                 // The handler is attached after IsSelected is set, so the initial preselection
                 // does not write back to the device.
                 locationVM.PropertyChanged += LocationVM_PropertyChanged;
@@ -142,11 +142,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             get
             {
-                return this.locations;
+                return this.locationViewModels;
             }
             set
             {
-                this.locations = value;
+                this.locationViewModels = value;
                 RaisePropertyChanged("Locations");
             }
         }
