@@ -47,7 +47,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
        
 
-        ObservableCollection<DeviceViewModel> deviceViewModels { get; set; }
+        ObservableCollection<DeviceViewModel> deviceViewModels;
         public ObservableCollection<DeviceViewModel> DeviceViewModels
         {
             get
@@ -61,7 +61,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
         }
 
-        List<DeviceResult>  devices { get; set; }
+        List<DeviceResult>  devices;
         public List<DeviceResult> Devices
         {
             get
@@ -87,7 +87,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
         }
 
-        List<Location> locations { get; set; }
+        List<Location> locations;
         public List<Location> Locations
         {
             get 
