@@ -26,7 +26,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
     {
         private Dispatcher applicationDispatcher;
         private bool initializing = true;
-        private bool loading = true;
+        private bool progressVisible = true;
         private string progressMessage = "Initializing...";
         public int DefaultRegionId = 4;
         private List<Location> locations = new List<Location>();
@@ -44,8 +44,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             
             // Set the UserDataFolder to user's temp directory with Process ID appended to foldername
-            string webView2Dir = Path.Combine(System.IO.Path.GetTempPath(),
-                "LANTERIX.EPay3.WebView.PID-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+            string webView2Dir = Path.Combine(Path.GetTempPath(),
+                "LANTERIX.EPay3.WebView.PID-" + Process.GetCurrentProcess().Id);
             // The WebView2 user data folder is keyed by process ID, so two running instances each
             // get their own temp folder. It must be set before any WebView2 control is created.
             Environment.SetEnvironmentVariable("WEBVIEW2_USER_DATA_FOLDER", webView2Dir);
@@ -89,11 +89,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
          
         private async Task GetAllSettings()
         {
-            string message = this.ProgressMessage;
-            Task locationQueryTask = (QueryLocations());
-            Task merchantQueryTask = (QueryMerchants());
-            Task deviceQueryTask = (QueryDevices());
-            Task regionQueryTask = (QueryRegions());
+            string initialProgressMessage = this.ProgressMessage;
+            Task locationQueryTask = QueryLocations();
+            Task merchantQueryTask = QueryMerchants();
+            Task deviceQueryTask = QueryDevices();
+            Task regionQueryTask = QueryRegions();
             // Each query catches its own exceptions, so WhenAll always completes, and a list the
             // service has nothing for (404) stays empty.
             await Task.WhenAll(locationQueryTask, merchantQueryTask, deviceQueryTask, regionQueryTask);
@@ -102,7 +102,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 // A failed query has put its message in the progress panel, which then stays
                 // open, and no tabs are built from its missing data.
-                if (this.ProgressMessage != message)
+                if (this.ProgressMessage != initialProgressMessage)
                 {
                     return;
                 }
@@ -141,10 +141,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
             try
             {
                 var regions = await WebClient.GetRegionsAsync();
-                var firstOrDefault = regions.FirstOrDefault();
+                var firstRegion = regions.FirstOrDefault();
                 // Falls back to region 4 when the service returns no regions. If the query fails
                 // instead, DefaultRegionId keeps its initial 4.
-                DefaultRegionId = firstOrDefault?.RegionId ?? 4;
+                DefaultRegionId = firstRegion?.RegionId ?? 4;
             }
             catch (System.Net.WebException ex)
             {
@@ -261,12 +261,12 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private ObservableCollection<CustomerOnboardingLocationViewModel> LocationViewModels { get; set; }
         public bool ProgressVisible
         {
-            get => loading;
+            get => progressVisible;
 
             set
             {
 
-                loading = value;
+                progressVisible = value;
                 this.RaisePropertyChanged("ProgressVisible");
             }
         }
@@ -409,7 +409,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             {
                 if (device.IsDirty)
                 {
-                    var data = new DeviceResult()
+                    var deviceResult = new DeviceResult()
                     {
                         Description = device.Description,
                         DeviceId = device.DeviceId,
@@ -418,7 +418,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                     };
                     // Devices are only ever updated, never created here, so every dirty device
                     // must already exist on the server.
-                    WebClient.PutDevice(data);
+                    WebClient.PutDevice(deviceResult);
                 }
             }
         }
