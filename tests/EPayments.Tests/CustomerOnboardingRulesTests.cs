@@ -27,7 +27,7 @@ namespace EPayments.Tests
             web.SecurityAccessToken = new AuthenticationTokenClient(new AuthenticationRequestModel { Username = StandInFixture.User, Password = StandInFixture.Password },
                 web.AuthenticationAddress).PostSecurityAccessRequest().Token;
             return new CustomerOnboardingSettingsViewModel(null, new DelegateCommand(p => popup = p), new DelegateCommand(p => popup = null),
-                locations, merchants, new List<DeviceResult>(), defaultRegionId, ref web);
+                locations, merchants, new List<DeviceResult>(), defaultRegionId, web);
         }
 
         private CustomerOnboardingMerchantResult AddMerchant(CustomerOnboardingSettingsViewModel settings)

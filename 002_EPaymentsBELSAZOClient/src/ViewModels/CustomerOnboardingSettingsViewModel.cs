@@ -23,7 +23,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// The three lists are kept by reference, so adds and edits made here change the caller's
         /// lists too. Any of them being null throws here.
         /// </summary>
-        public CustomerOnboardingSettingsViewModel(CustomerOnboardingViewModel owner, ICommand showPopup, ICommand hidePopup, List<Location> locations, List<CustomerOnboardingMerchantResult> merchants, List<DeviceResult> devices, int defaultRegionId, ref PaymentsWebClient webClient) : base(owner)
+        public CustomerOnboardingSettingsViewModel(CustomerOnboardingViewModel owner, ICommand showPopup, ICommand hidePopup, List<Location> locations, List<CustomerOnboardingMerchantResult> merchants, List<DeviceResult> devices, int defaultRegionId, PaymentsWebClient webClient) : base(owner)
         {
             this.WebClient = webClient;
             this.DefaultRegionId = defaultRegionId;

@@ -76,7 +76,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             CustomerOnboardingViewModels.Add(customerOnboardingInstructionsViewModel);
             
             CustomerOnboardingSettingsViewModel customerOnboardingSettingsViewModel = new CustomerOnboardingSettingsViewModel(
-                this, ShowPopupCommand, HidePopupCommand, Locations, Merchants, Devices, DefaultRegionId, ref WebClient);
+                this, ShowPopupCommand, HidePopupCommand, Locations, Merchants, Devices, DefaultRegionId, WebClient);
             CustomerOnboardingViewModels.Add(customerOnboardingSettingsViewModel);
             
             // These collections are taken from the settings tab so that saving writes back exactly
