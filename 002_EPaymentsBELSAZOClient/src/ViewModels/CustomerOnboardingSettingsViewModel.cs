@@ -36,7 +36,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             this.EditLocationCommand = new DelegateCommand(OnEditLocation);
             
             // ShowDevices.Value throws if any location has no ShowDevices value.
-            var tempLocations = locations
+            var locationRows = locations
                 .Select(location => new CustomerOnboardingLocationViewModel(this.EditLocationCommand, location)
                 {
                     Description = location.Description, 
@@ -47,7 +47,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 .ToList();
 
             this.LocationViewModels = new ObservableCollection<CustomerOnboardingLocationViewModel>();
-            foreach (var tempLocation in tempLocations){ this.LocationViewModels.Add(tempLocation);}
+            foreach (var locationRow in locationRows){ this.LocationViewModels.Add(locationRow);}
             this.Locations = locations;
             
             
@@ -63,7 +63,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
             // Location is looked up by id; a merchant whose LocationId matches no location gets a
             // null Location and LocationName.
-            var tempMerchants = merchants.Select(merchant => new CustomerOnboardingMerchantViewModel(this.EditMerchantCommand,
+            var merchantRows = merchants.Select(merchant => new CustomerOnboardingMerchantViewModel(this.EditMerchantCommand,
             this.AuthorizeMerchantCommand, this.RefreshDevicesCommand, locations)
             {
                 MerchantId = merchant.MerchantId,
@@ -73,7 +73,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 LocationName = locations.FirstOrDefault(l => l.LocationId == merchant.LocationId)?.Description,
                 Location = locations.FirstOrDefault(l => l.LocationId == merchant.LocationId)
             }).ToList();
-            MerchantViewModels = new ObservableCollection<CustomerOnboardingMerchantViewModel> (tempMerchants);
+            MerchantViewModels = new ObservableCollection<CustomerOnboardingMerchantViewModel> (merchantRows);
 
             this.Merchants = merchants;
 
@@ -82,7 +82,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
             // Devices loaded here are editable, unlike those from a refresh, which get CanEdit
             // false.
-            var tempDevices = devices.Select(device => new CustomerOnboardingDeviceViewModel(this.EditDeviceCommand, locations)
+            var deviceRows = devices.Select(device => new CustomerOnboardingDeviceViewModel(this.EditDeviceCommand, locations)
             {
                 DeviceId = device.DeviceId,
                 ExternalDeviceId = device.ExternalDeviceId,
@@ -93,7 +93,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 CanEdit = true
             }).ToList();
 
-            DeviceViewModels = new ObservableCollection<CustomerOnboardingDeviceViewModel> (tempDevices);
+            DeviceViewModels = new ObservableCollection<CustomerOnboardingDeviceViewModel> (deviceRows);
 
             this.Devices = devices;
 
@@ -155,7 +155,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             var vm = param as CustomerOnboardingLocationViewModel;
 			// The popup edits the passed row view model directly and puts it back on Cancel; only
 			// the Finished path marks it dirty.
-			var editViewModel = new CustomerOnboardingEditLocationViewModel(param as CustomerOnboardingLocationViewModel);
+			var editViewModel = new CustomerOnboardingEditLocationViewModel(vm);
 
 			editViewModel.CancelledEvent += (sender, e) =>
 			{
@@ -254,7 +254,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             
             
 
-            var editViewModel = new CustomerOnboardingEditMerchantViewModel(param as CustomerOnboardingMerchantViewModel, this.Locations);
+            var editViewModel = new CustomerOnboardingEditMerchantViewModel(vm, this.Locations);
 
             
 
@@ -408,7 +408,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             // used; a malformed string throws instead.
             AuthorizeMerchantUri = new UriBuilder (authUrl).Uri ?? new Uri("about:blank");
 
-            var authorizeMerchantViewModel = new CustomerOnboardingAuthorizeMerchantViewModel(param as CustomerOnboardingMerchantViewModel, AuthorizeMerchantUri, hasError);
+            var authorizeMerchantViewModel = new CustomerOnboardingAuthorizeMerchantViewModel(vm, AuthorizeMerchantUri, hasError);
 
             authorizeMerchantViewModel.CancelledEvent += (sender, e) =>
             {
@@ -440,11 +440,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // Matched by MerchantId only; a new merchant still at -1 matches the first -1
                 // entry.
-                var t = Merchants.First(m => m.MerchantId == vm.MerchantId);
-                t.ExternalMerchantId = response.FirstOrDefault()?.ExternalMerchantId;
+                var merchant = Merchants.First(m => m.MerchantId == vm.MerchantId);
+                merchant.ExternalMerchantId = response.FirstOrDefault()?.ExternalMerchantId;
 
-                var t2 = MerchantViewModels.First(m => m.MerchantId == vm.MerchantId);
-                t2.ExternalMerchantId = response.FirstOrDefault()?.ExternalMerchantId;
+                var merchantViewModel = MerchantViewModels.First(m => m.MerchantId == vm.MerchantId);
+                merchantViewModel.ExternalMerchantId = response.FirstOrDefault()?.ExternalMerchantId;
 
                 RaisePropertyChanged("");
 
@@ -474,9 +474,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public ICommand RefreshDevicesCommand { get; set; }
 
-        private ObservableCollection<CustomerOnboardingDeviceViewModel> deviceViewModels { get; set; }
+        private ObservableCollection<CustomerOnboardingDeviceViewModel> deviceViewModels;
 
-        private List<DeviceResult> devices { get; set; }
+        private List<DeviceResult> devices;
 
         public ObservableCollection<CustomerOnboardingDeviceViewModel> DeviceViewModels
         {
@@ -508,7 +508,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             var vm = param as CustomerOnboardingDeviceViewModel;
 
 
-            var editViewModel = new CustomerOnboardingEditDeviceViewModel(param as CustomerOnboardingDeviceViewModel, this.Locations);
+            var editViewModel = new CustomerOnboardingEditDeviceViewModel(vm, this.Locations);
 
             
 
@@ -550,7 +550,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void OnRefreshDevices(object param)
         {
             var vm = param as CustomerOnboardingMerchantViewModel;
-            var retrieveUrl = string.Empty;
+            var resultUrl = string.Empty;
             bool hasError = false;
             string errorUrl, successUrl;
             try
@@ -574,20 +574,20 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 refreshedDevices = WebClient.RefreshDevicesForCustomerOnboarding(vm.MerchantId);
                 // The success message goes into the query string as it is; the error text below is
                 // escaped.
-                retrieveUrl = successUrl + "?success=" + successMessage;
+                resultUrl = successUrl + "?success=" + successMessage;
             }
             catch (System.Net.WebException ex)
             {
                 var webUtils = new WebUtils();
                 var responseError = webUtils.WebErrorResponseMessage(ex);
-                retrieveUrl = errorUrl + "?error=" + Uri.EscapeDataString(responseError);
+                resultUrl = errorUrl + "?error=" + Uri.EscapeDataString(responseError);
                 hasError = true;
             }
 
             
-            ResultUri = new UriBuilder(retrieveUrl).Uri ?? new Uri("about:blank");
+            ResultUri = new UriBuilder(resultUrl).Uri ?? new Uri("about:blank");
 
-            var refreshDevicesViewModel = new CustomerOnboardingRefreshDevicesViewModel(param as CustomerOnboardingMerchantViewModel, ResultUri, hasError);
+            var refreshDevicesViewModel = new CustomerOnboardingRefreshDevicesViewModel(vm, ResultUri, hasError);
 
             refreshDevicesViewModel.CancelledEvent += (sender, e) =>
             {
@@ -602,7 +602,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 vm.RaisePropertyChanged("");
                 vm.SetDirty();
 
-                var tempDevices = refreshedDevices.Select(device => new CustomerOnboardingDeviceViewModel(this.EditDeviceCommand, this.locations)
+                var deviceRows = refreshedDevices.Select(device => new CustomerOnboardingDeviceViewModel(this.EditDeviceCommand, this.locations)
                 {
                     DeviceId = device.DeviceId,
                     ExternalDeviceId = device.ExternalDeviceId,
@@ -615,7 +615,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 
                 // Both the bound collection and the raw list are replaced rather than changed in
                 // place, so earlier references to the old lists go stale.
-                DeviceViewModels = new ObservableCollection<CustomerOnboardingDeviceViewModel>(tempDevices);
+                DeviceViewModels = new ObservableCollection<CustomerOnboardingDeviceViewModel>(deviceRows);
                 Devices = refreshedDevices;
 
                 RaisePropertyChanged("");
