@@ -65,7 +65,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         {
             get
             {
-                return !(string.IsNullOrEmpty(Description));
+                return !string.IsNullOrEmpty(Description);
             }
         }
 

@@ -31,33 +31,33 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
             // A location starts selected only when its LocationId matches the merchant's current
             // location; a merchant with no location starts with none selected.
-            foreach (Location l in locations)
+            foreach (Location location in locations)
             {
-                CustomerOnboardingEditMerchantLocationViewModel vm = new CustomerOnboardingEditMerchantLocationViewModel(l)
+                CustomerOnboardingEditMerchantLocationViewModel locationVM = new CustomerOnboardingEditMerchantLocationViewModel(location)
                 {
-                    IsSelected = (merchant.Location != null && merchant.Location.LocationId == l.LocationId)
+                    IsSelected = (merchant.Location != null && merchant.Location.LocationId == location.LocationId)
                 };
                 
                 // Each location is subscribed so that selecting it updates the merchant at once,
                 // not just on Continue; Cancel puts the first description and location back.
-                vm.PropertyChanged += LocationVM_PropertyChanged;
+                locationVM.PropertyChanged += LocationVM_PropertyChanged;
                 
-                Locations.Add(vm);
+                Locations.Add(locationVM);
             }
         }
         
         void LocationVM_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            CustomerOnboardingEditMerchantLocationViewModel vm = sender as CustomerOnboardingEditMerchantLocationViewModel;
-            if (vm != null)
+            CustomerOnboardingEditMerchantLocationViewModel locationVM = sender as CustomerOnboardingEditMerchantLocationViewModel;
+            if (locationVM != null)
             {
                 if (e.PropertyName == "IsSelected")
                 {
                     // Deselecting is ignored, so the merchant keeps its last selected location
                     // rather than falling back to null.
-                    if (vm.IsSelected)
+                    if (locationVM.IsSelected)
                     {
-                        Merchant.Location = vm.Location;
+                        Merchant.Location = locationVM.Location;
                     }
                 }
             }
@@ -94,7 +94,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             get
             {
                 // Only a null or empty description is invalid; whitespace still counts as valid.
-                return !(string.IsNullOrEmpty(Description));
+                return !string.IsNullOrEmpty(Description);
             }
         }
 
@@ -107,11 +107,11 @@ namespace EPaymentsBELSAZOClient.ViewModels
         private void OnContinue(object param)
         {
             // With no location selected, the merchant's existing Location is left unchanged.
-            CustomerOnboardingEditMerchantLocationViewModel vm =
+            CustomerOnboardingEditMerchantLocationViewModel selection =
                 Locations.FirstOrDefault(l => l.IsSelected);
-            if (vm != null)
+            if (selection != null)
             {
-                Merchant.Location = vm.Location;
+                Merchant.Location = selection.Location;
             }
             
             if (FinishedEvent != null)
