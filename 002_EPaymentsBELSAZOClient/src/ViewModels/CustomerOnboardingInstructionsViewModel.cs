@@ -11,7 +11,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// <summary>
         /// Bound text of the instructions, set once when the page is built.
         /// </summary>
-        private string instructions { get; set; }
+        private string instructions;
 
         private ICommand ShowPopupCommand { get; set; }
 
@@ -56,8 +56,8 @@ namespace EPaymentsBELSAZOClient.ViewModels
         /// <summary>
         /// Handles the event when the user clicks the 'Print' button
         /// </summary>
-        /// <param name="sender"></param>
-        private void OnPrint(object sender)
+        /// <param name="param"></param>
+        private void OnPrint(object param)
         {
             // Open the printable pdf file in the default pdf viewer using process.start
             string path = Path.Combine(Directory.GetCurrentDirectory(), "Clover Customer Onboarding Instructions.pdf");
