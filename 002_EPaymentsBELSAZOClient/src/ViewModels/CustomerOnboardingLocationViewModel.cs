@@ -14,9 +14,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public string Site { get; set; }
         public EPayments.WebAPI.Contracts.Location Location { get; set; }
 
-        public CustomerOnboardingLocationViewModel(ICommand editLocationComand, EPayments.WebAPI.Contracts.Location location)
+        public CustomerOnboardingLocationViewModel(ICommand editLocationCommand, EPayments.WebAPI.Contracts.Location location)
         {
-            EditCommand = editLocationComand;
+            EditCommand = editLocationCommand;
             Id = -1;
             // Devices are shown by default until the user turns them off.
             ShowDevices = true;
