@@ -12,15 +12,15 @@ namespace EPaymentsBELSAZOClient.ViewModels
     {
         public int DeviceId { get; set; }
         public string Description { get; set; }
-        public ObservableCollection<EPayments.WebAPI.Contracts.Location> Locations { get; set; }
+        public ObservableCollection<Location> Locations { get; set; }
         public string ExternalDeviceId { get; set; }
         public int LocationId { get; set; }
         public string LocationName { get; set; }
         public bool CanEdit { get; set; }
 
-        private EPayments.WebAPI.Contracts.Location location;
+        private Location location;
 
-        public CustomerOnboardingDeviceViewModel(ICommand editCommand, List<EPayments.WebAPI.Contracts.Location> locations)
+        public CustomerOnboardingDeviceViewModel(ICommand editCommand, List<Location> locations)
         {
             // Locations are copied into a new collection, so later changes to the passed list do
             // not show here.
@@ -31,7 +31,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             DeviceId = -1;
         }
 
-        public EPayments.WebAPI.Contracts.Location Location
+        public Location Location
         {
             get { return location; }
             set

@@ -14,10 +14,10 @@ namespace EPaymentsBELSAZOClient.ViewModels
         public string Description { get; set; }
         public string LocationName { get; set; }
         public int RegionId { get; set; }
-        public ObservableCollection<EPayments.WebAPI.Contracts.Location> Locations { get; set; }
+        public ObservableCollection<Location> Locations { get; set; }
 
         private string externalMerchantId;
-        private EPayments.WebAPI.Contracts.Location location;
+        private Location location;
         
         public CustomerOnboardingMerchantViewModel(ICommand editCommand, ICommand authorizeCommand,
             ICommand refreshDevicesCommand, List<Location> locations)
@@ -43,7 +43,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             }
         }
 
-        public EPayments.WebAPI.Contracts.Location Location
+        public Location Location
         {
             get { return location; }
             set
