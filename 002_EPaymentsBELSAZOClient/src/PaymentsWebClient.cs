@@ -116,7 +116,7 @@ namespace EPaymentsBELSAZOClient
                 SecurityAccessToken = response.Token;
             }
         }
-        public bool QueryValidDpmsTransactionIdAsync(string dpmsTransactionId, string dpmsTenantId)
+        public bool QueryValidDpmsTransactionId(string dpmsTransactionId, string dpmsTenantId)
         {
             // Passing true asks the service for a duplicate check. The result is true only when no
             // transaction was returned, meaning the id is unused. An empty collection still counts

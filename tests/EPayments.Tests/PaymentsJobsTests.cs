@@ -138,7 +138,7 @@ namespace EPayments.Tests
             Assert.Equal(merchant.LocationId, web.GetMerchant(5, tenant).LocationId);
             Assert.False(web.QueryDpmsGuarantorLastCardUsed("G1", tenant).UseLastCard);
             Assert.Single(web.GetDevicesFilteredByMerchant(merchant.LocationId, tenant, 5));
-            Assert.True(web.QueryValidDpmsTransactionIdAsync(id, tenant));
+            Assert.True(web.QueryValidDpmsTransactionId(id, tenant));
             Assert.False(Version(5, -1).UpdateAvailable);
 
             var card = ExternalCardTokenInfo.FromIManualEntryToken(Gpi.WebViewMessage<object>.FromJson(CardMessage).AsTokenResult());
@@ -149,7 +149,7 @@ namespace EPayments.Tests
             var result = web.PostTransaction<PostTransactionResult>(request, 300000);
 
             Assert.Equal(("Approved", "25.00", "tmp-5"), (result.ResponseStatus, result.Amount, result.ExternalTokenId));
-            Assert.False(web.QueryValidDpmsTransactionIdAsync(id, tenant));
+            Assert.False(web.QueryValidDpmsTransactionId(id, tenant));
             Assert.Equal("Ann Lee", web.GetTransaction(id, tenant).CardHolder);
         }
 
@@ -159,7 +159,7 @@ namespace EPayments.Tests
             Merchant(6);
             var id = Id();
             Assert.Equal("Clinic 6", web.GetMerchant(6, tenant).DpmsMerchantName);
-            Assert.True(web.QueryValidDpmsTransactionIdAsync(id, tenant));
+            Assert.True(web.QueryValidDpmsTransactionId(id, tenant));
             var request = Request(TransactionType.SaleManualACH, id, 6, 40m, 0);
             request.TransactionRequestDetail.ACH = Ach();
             Assert.Equal(("Approved", "6789"), (web.PostTransaction<PostTransactionResult>(request).ResponseStatus, web.GetTransaction(id, tenant).ACHAccontNumber));
@@ -195,7 +195,7 @@ namespace EPayments.Tests
             var token = Capture(ach, 9).DpmsTokenId;
             var id = Id();
 
-            Assert.True(web.QueryValidDpmsTransactionIdAsync(id, tenant));
+            Assert.True(web.QueryValidDpmsTransactionId(id, tenant));
             var configuration = await web.GetConfigurationAsync(tenant);
             var type = ach ? TransactionType.PaymentPlanACH : TransactionType.PaymentPlanCC;
             var request = Request(type, id, 9, 100m, 0);
@@ -215,7 +215,7 @@ namespace EPayments.Tests
             var undoId = Id();
             var info = web.GetTransaction(original, tenant);
             Assert.Equal("US", (await web.GetRegionByDpmsMerchantIdAndTenantIdAsync(info.DpmsMerchantId, tenant)).CountryCode);
-            Assert.True(web.QueryValidDpmsTransactionIdAsync(undoId, tenant));
+            Assert.True(web.QueryValidDpmsTransactionId(undoId, tenant));
             var device = Assert.Single(web.GetDevicesByTenantAndMerchant(info.DpmsTenantId, info.DpmsMerchantId));
             Version(10, device.DeviceId);
 

@@ -68,7 +68,7 @@ namespace EPaymentsBELSAZOClient.Models
                     TransactionRequestDetail = details
                 };
 
-                bool isValidId = _webClient.QueryValidDpmsTransactionIdAsync(_paymentPlanData.DpmsTransactionId, PaymentsClient.DpmsTenantId);
+                bool isValidId = _webClient.QueryValidDpmsTransactionId(_paymentPlanData.DpmsTransactionId, PaymentsClient.DpmsTenantId);
 
                 ConfigurationResult configurationResult = _webClient.GetConfigurationAsync(PaymentsClient.DpmsTenantId).Result;
                 bool planSurchargeEnabled = configurationResult != null && configurationResult.SurchargeEnabled;

@@ -259,7 +259,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
                 // A transaction id that the service rejects as already used stops the flow with
                 // status -2 before any options are shown.
-                var isValid = WebClient.QueryValidDpmsTransactionIdAsync(model.DpmsTransactionId, PaymentsClient.DpmsTenantId);
+                var isValid = WebClient.QueryValidDpmsTransactionId(model.DpmsTransactionId, PaymentsClient.DpmsTenantId);
                 if (!isValid)
                 {
                     HandleChargeError("DpmsTransactionId is duplicated, cannot continue.\r\nPlease click Finish and try again.");

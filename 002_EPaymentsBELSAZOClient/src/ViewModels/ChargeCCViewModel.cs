@@ -112,7 +112,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
 				// A DpmsTransactionId that is already in use stops the flow before any payment
 				// options are shown. The host gets NoTransaction.
-				var isValid = WebClient.QueryValidDpmsTransactionIdAsync(model.DpmsTransactionId, PaymentsClient.DpmsTenantId);
+				var isValid = WebClient.QueryValidDpmsTransactionId(model.DpmsTransactionId, PaymentsClient.DpmsTenantId);
 				this.SignatureImage = null;
 				this.ChargeCCResults = null;
 

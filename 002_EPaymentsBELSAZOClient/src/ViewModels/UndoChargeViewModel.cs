@@ -98,7 +98,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
                 await QueryRegionForUndoTransactionAsync();
 
                 // A false result stops the flow in the error state before any device is offered.
-                if (!this.WebClient.QueryValidDpmsTransactionIdAsync(this.UndoChargePayment.DpmsTransactionId, PaymentsClient.DpmsTenantId))
+                if (!this.WebClient.QueryValidDpmsTransactionId(this.UndoChargePayment.DpmsTransactionId, PaymentsClient.DpmsTenantId))
                 {
                     HandleChargeError("DpmsTransactionId is duplicated cannot continue.\r\nPlease click Finish and try again.");
                     TransactionStatus = (int)EPaymentsBELSAZOClient.Native.Data.TransactionStatus.TransactionError;
