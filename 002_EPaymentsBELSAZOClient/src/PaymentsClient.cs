@@ -593,7 +593,7 @@ namespace EPaymentsBELSAZOClient
                 {
                     throw new Exception("Server could not create PDF file");
                 }
-                PrintUtilites.PrintPDF(dpmsTransactionId, receiptFormFileStream);
+                PrintUtilities.PrintPDF(dpmsTransactionId, receiptFormFileStream);
                 result = (int)Result.Success;
             }
             catch (WebException ex)
@@ -748,7 +748,7 @@ namespace EPaymentsBELSAZOClient
                 }
                 // The PDF is named from the date part only. For example, start "20240101" and end
                 // "20240131" give "Transactions_20240101_to_20240131".
-                PrintUtilites.PrintPDF($"Transactions_{start.Date:yyyyMMdd}_to_{end.Date:yyyyMMdd}", transactionReportFile);
+                PrintUtilities.PrintPDF($"Transactions_{start.Date:yyyyMMdd}_to_{end.Date:yyyyMMdd}", transactionReportFile);
                 result = (int)Result.Success;
             }
             catch (WebException ex)

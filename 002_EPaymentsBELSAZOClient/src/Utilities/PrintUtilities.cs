@@ -8,7 +8,7 @@ namespace EPaymentsBELSAZOClient.Utilities
     /// <summary>
     /// Saves a PDF stream into the user's Downloads folder and opens it with the default viewer.
     /// </summary>
-    class PrintUtilites
+    class PrintUtilities
     {
 		private static string _downloadFolderPath;
 
