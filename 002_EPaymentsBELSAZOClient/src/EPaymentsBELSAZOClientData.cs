@@ -142,7 +142,7 @@ namespace EPaymentsBELSAZOClient
         public string OriginalDpmsTransactionId { get; set; }
         public string DpmsTransactionId { get; set; }
         public int Amount { get; set; }
-        public string undoAction { get; set; }
+        public string UndoAction { get; set; }
     }
 
 }

@@ -45,7 +45,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
             transactionResult = new ResultsData();
             this.UndoChargePayment = undoChargePaymentInfo;
             // Cleared up front so UndoAction never shows a value left over from the caller.
-            this.UndoChargePayment.undoAction = string.Empty;
+            this.UndoChargePayment.UndoAction = string.Empty;
 
             // A zero amount means no amount was passed in; the display text is then filled from
             // the original transaction during init.
@@ -602,7 +602,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         public string UndoAction
         {
-            get { return this.UndoChargePayment.undoAction; }
+            get { return this.UndoChargePayment.UndoAction; }
         }
 
         public string ResultMessage
