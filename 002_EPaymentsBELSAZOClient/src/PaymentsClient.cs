@@ -1807,7 +1807,7 @@ namespace EPaymentsBELSAZOClient
                     CountryCode = countryCode,
                     Language = language
                 };
-                vm.SelectDeviceFinishedEvent += (sender, e) =>
+                vm.ContinuedEvent += (sender, e) =>
                 {
                     language = vm.Language;
                     printReceiptWindow.Close();

@@ -13,7 +13,7 @@ namespace EPaymentsBELSAZOClient.ViewModels
     /// </summary>
     public class PrintReceiptViewModel : ViewModelBase
     {
-        public event EventHandler SelectDeviceFinishedEvent;
+        public event EventHandler ContinuedEvent;
 
         public event EventHandler CancelledEvent;
 
@@ -32,9 +32,9 @@ namespace EPaymentsBELSAZOClient.ViewModels
 
         private void OnContinue(object param)
         {
-            if (SelectDeviceFinishedEvent != null)
+            if (ContinuedEvent != null)
             {
-                SelectDeviceFinishedEvent.Invoke(this, new EventArgs());
+                ContinuedEvent.Invoke(this, new EventArgs());
             }
         }
 
