@@ -10,7 +10,7 @@ using Xunit;
 namespace EPayments.Tests
 {
     /// <summary>
-    /// The customer onboarding settings tab and its edit dialogs (J18), with the popups they show
+    /// The customer onboarding settings tab and its edit dialogs, with the popups they show
     /// caught by the show command. The window's own view model builds on the WPF Application, so
     /// the settings tab is built without an owner.
     /// </summary>
